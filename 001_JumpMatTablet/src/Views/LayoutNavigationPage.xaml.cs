@@ -1,0 +1,11 @@
+using JumpMatTablet.Models;
+using Xamarin.Forms;
+namespace JumpMatTablet.Views
+{
+    public class LayoutNavigationPage : NavigationPage
+    {
+        public LayoutNavigationPage()
+        { 
+        }
+    }
+}
