@@ -1,4 +1,3 @@
-using JumpMatTablet.Extensions;
 using JumpMatTablet.Models;
 using JumpMatTablet.Resx;
 using JumpMatTablet.ViewModels;

@@ -47,7 +47,7 @@ namespace JumpMatTablet.Models
                     var value = 0;
                     // If no pair is stored, or the read fails, the default is kept. The stored
                     // number is not checked against the metric list here.
-                    if (m_service.ReadNameValuePair("SelectedHeightMetricValue", out value))
+                    if (m_service.ReadNameValuePair("SelectedHeightMetricValue", ref value))
                     {
                         metric_value = value;
                     }
@@ -75,7 +75,7 @@ namespace JumpMatTablet.Models
                 if (HasDatabaseService)
                 {
                     var value = 0;
-                    if (m_service.ReadNameValuePair("SelectedWeightMetricValue", out value))
+                    if (m_service.ReadNameValuePair("SelectedWeightMetricValue", ref value))
                     {
                         metric_value = value;
                     }
@@ -105,7 +105,7 @@ namespace JumpMatTablet.Models
                 if (HasDatabaseService)
                 {
                     var value = 0.0;
-                    if (m_service.ReadNameValuePair("DropJumpHeight", out value))
+                    if (m_service.ReadNameValuePair("DropJumpHeight", ref value))
                     {
                         jump_height = value;
                     }

@@ -4,7 +4,6 @@ using System.Windows.Input;
 using DependencyServices = JumpMatTablet.DependencyServices;
 using Bluetooth = JumpMatTablet.Bluetooth;
 using Database  = JumpMatTablet.Database;
-using Exceptions = JumpMatTablet.Exceptions;
 using Models    = JumpMatTablet.Models;
 using Navigation = Prism.Navigation;
 using Session   = JumpMatTablet.Session;
@@ -573,7 +572,7 @@ namespace JumpMatTablet.ViewModels
                 double user_weight = 0.0;
                 // Name and pin must both match; the out values are valid only when this returns
                 // true.
-                if (m_databaseService.VerifyAthlete(name, pin, out user_id, out user_weight))
+                if (m_databaseService.VerifyAthlete(name, pin, ref user_id, ref user_weight))
                 {
                     // The admin flag is read once at sign-in and kept in the session, not
                     // re-checked later.

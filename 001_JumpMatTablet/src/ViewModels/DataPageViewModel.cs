@@ -291,11 +291,11 @@ namespace JumpMatTablet.ViewModels
 
             if (HasDatabaseService)
             {
-                String name;
-                Double weight;
+                String name = String.Empty;
+                Double weight = 0;
 
                 // If the athlete cannot be read, UserName keeps its previous value.
-                if (m_databaseService.ReadAthlete(m_userId, out name, out weight))
+                if (m_databaseService.ReadAthlete(m_userId, ref name, ref weight))
                     UserName = name;
             }
 

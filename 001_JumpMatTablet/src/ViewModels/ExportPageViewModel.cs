@@ -5,7 +5,6 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Forms;
-using Prism.Commands;
 using Prism.Navigation;
 using Prism.Services;
 using PCLStorage;
@@ -718,7 +717,7 @@ namespace JumpMatTablet.ViewModels
 
                     // A non-admin user sees only their own data. They are preselected and no
                     // athlete list is loaded.
-                    m_databaseService.ReadAthlete(SignedInUserDatabaseId, out signedInUserName, out signedInUserReactiveStrengthIndexModified);
+                    m_databaseService.ReadAthlete(SignedInUserDatabaseId, ref signedInUserName, ref signedInUserReactiveStrengthIndexModified);
 
                     m_selectedAthletes.Add(new Athlete(SignedInUserDatabaseId, signedInUserName, signedInUserReactiveStrengthIndexModified));
                 }

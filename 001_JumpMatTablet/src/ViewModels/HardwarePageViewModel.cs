@@ -1,6 +1,5 @@
 using System;
 
-using Prism.Commands;
 using Prism.Navigation;
 using Prism.Services;
 
@@ -67,7 +66,7 @@ namespace JumpMatTablet.ViewModels
                 {
                     // Only a connected mat shows green; every other state, including errors and
                     // Bluetooth simply turned on, shows red.
-                    case BLUETOOTH_STATE.JUMP_MAT_CONNECTED:
+                    case BLUETOOTH_STATE.JUMPMAT_CONNECTED:
                         colour_name = "JumpMatGreen";
                         break;
 
@@ -102,7 +101,7 @@ namespace JumpMatTablet.ViewModels
                         desc = AppResources.GeneralBluetoothNoHardwareLabel;
                         break;
 
-                    case BLUETOOTH_STATE.UNAUTHORIZED:
+                    case BLUETOOTH_STATE.NOT_AUTHORISED:
                         desc = AppResources.GeneralBluetoothNotAuthorisedLabel;
                         break;
 
@@ -110,7 +109,7 @@ namespace JumpMatTablet.ViewModels
                         desc = AppResources.GeneralBluetoothTurningOffLabel;
                         break;
 
-                    case BLUETOOTH_STATE.TURNED_OFF:
+                    case BLUETOOTH_STATE.OFF:
                         desc = AppResources.GeneralBluetoothOffLabel;
                         break;
 
@@ -119,43 +118,43 @@ namespace JumpMatTablet.ViewModels
                         desc = AppResources.GeneralBluetoothOnLabel;
                         break;
 
-                    case BLUETOOTH_STATE.TURNED_ON:
+                    case BLUETOOTH_STATE.ON:
                         desc = AppResources.GeneralBluetoothOnLabel;
                         break;
 
-                    case BLUETOOTH_STATE.JUMP_MAT_CONNECTED:
+                    case BLUETOOTH_STATE.JUMPMAT_CONNECTED:
                         desc = AppResources.GeneralBluetoothJumpMatConnectedLabel;
                         break;
 
-                    case BLUETOOTH_STATE.CONNECT_EXCEPTION:
+                    case BLUETOOTH_STATE.EXCEPTION_CONNECT:
                         desc = AppResources.GeneralBluetoothConnectExceptionLabel;
                         break;
 
-                    case BLUETOOTH_STATE.SUBSCRIBE_EXCEPTION:
+                    case BLUETOOTH_STATE.EXCEPTION_SUBSCRIBE:
                         desc = AppResources.GeneralBluetoothSubscribeExceptionLabel;
                         break;
 
-                    case BLUETOOTH_STATE.WRITE_LED_EXCEPTION:
+                    case BLUETOOTH_STATE.EXCEPTION_WRITE_LED:
                         desc = AppResources.GeneralBluetoothWriteLEDExceptionLabel;
                         break;
 
-                    case BLUETOOTH_STATE.GET_SERVICES_EXCEPTION:
+                    case BLUETOOTH_STATE.EXCEPTION_GET_SERVICES:
                         desc = AppResources.GeneralBluetoothGetServicesExceptionLabel;
                         break;
 
-                    case BLUETOOTH_STATE.GET_JUMPMAT_SERVICE_EXCEPTION:
+                    case BLUETOOTH_STATE.EXCEPTION_GET_JUMP_MAT_SERVICE:
                         desc = AppResources.GeneralBluetoothGetJumpMatServiceExceptionLabel;
                         break;
 
-                    case BLUETOOTH_STATE.DISCONNECT_EXCEPTION:
+                    case BLUETOOTH_STATE.EXCEPTION_DISCONNECT:
                         desc = AppResources.GeneralBluetoothDisconnectExceptionLabel;
                         break;
 
-                    case BLUETOOTH_STATE.DEVICE_DISCOVERED_EXCEPTION:
+                    case BLUETOOTH_STATE.EXCEPTION_DEVICE_DISCOVERED:
                         desc = AppResources.GeneralBluetoothDeviceDiscoveredExceptionLabel;
                         break;
 
-                    case BLUETOOTH_STATE.GET_CHARACTERISTIC_EXCEPTION:
+                    case BLUETOOTH_STATE.EXCEPTION_GET_CHARACTERISTIC:
                         desc = AppResources.GeneralBluetoothGetCharactereisticExceptionLabel;
                         break;
 

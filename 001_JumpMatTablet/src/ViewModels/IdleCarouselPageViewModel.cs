@@ -1,7 +1,6 @@
 using Bluetooth = JumpMatTablet.Bluetooth;
 using Database = JumpMatTablet.Database;
 using DependencyServices = JumpMatTablet.DependencyServices;
-using Exceptions = JumpMatTablet.Exceptions;
 using Navigation = Prism.Navigation;
 using Session = JumpMatTablet.Session;
 using Resx = JumpMatTablet.Resx;

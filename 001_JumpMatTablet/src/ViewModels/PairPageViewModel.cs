@@ -63,7 +63,7 @@ namespace JumpMatTablet.ViewModels
 
                 switch (BluetoothState)
                 {
-                    case BLUETOOTH_STATE.CONNECTED: resource = "JumpMatGreen"; break;
+                    case BLUETOOTH_STATE.JUMPMAT_CONNECTED: resource = "JumpMatGreen"; break;
                     default: resource = "JumpMatRed"; break;
                 }
 
@@ -93,22 +93,22 @@ namespace JumpMatTablet.ViewModels
                     case BLUETOOTH_STATE.TURNING_OFF: status = AppResources.GeneralBluetoothTurningOffLabel; break;
                     case BLUETOOTH_STATE.OFF: status = AppResources.GeneralBluetoothOffLabel; break;
                     case BLUETOOTH_STATE.ON: status = AppResources.GeneralBluetoothOnLabel; break;
-                    case BLUETOOTH_STATE.DISCONNECTED: status = AppResources.GeneralBluetoothOnLabel; break;
-                    case BLUETOOTH_STATE.CONNECTED: status = AppResources.PairPageJumpMatConnectedStatusPrefixLabel;
+                    case BLUETOOTH_STATE.TURNING_ON: status = AppResources.GeneralBluetoothOnLabel; break;
+                    case BLUETOOTH_STATE.JUMPMAT_CONNECTED: status = AppResources.PairPageJumpMatConnectedStatusPrefixLabel;
                         if(null != InputEvent)
                         {
                             status += ", ";
                             status += InputEvent.Active ? AppResources.PairPageJumpMatConnectedStatusOnSuffixLabel : AppResources.PairPageJumpMatConnectedStatusOffSuffixLabel;
                         }
                         break;
-                    case BLUETOOTH_STATE.CONNECT_EXCEPTION: status = AppResources.GeneralBluetoothConnectExceptionLabel; break;
-                    case BLUETOOTH_STATE.SUBSCRIBE_EXCEPTION: status = AppResources.GeneralBluetoothSubscribeExceptionLabel; break;
-                    case BLUETOOTH_STATE.LED_EXCEPTION: status = AppResources.GeneralBluetoothWriteLEDExceptionLabel; break;
-                    case BLUETOOTH_STATE.SERVICES_EXCEPTION: status = AppResources.GeneralBluetoothGetServicesExceptionLabel; break;
-                    case BLUETOOTH_STATE.JUMPMAT_SERVICE_EXCEPTION: status = AppResources.GeneralBluetoothGetJumpMatServiceExceptionLabel; break;
-                    case BLUETOOTH_STATE.DISCONNECT_EXCEPTION: status = AppResources.GeneralBluetoothDisconnectExceptionLabel; break;
-                    case BLUETOOTH_STATE.DEVICE_DISCOVERED_EXCEPTION: status = AppResources.GeneralBluetoothDeviceDiscoveredExceptionLabel; break;
-                    case BLUETOOTH_STATE.GET_CHARACTERISTIC_EXCEPTION: status = AppResources.GeneralBluetoothGetCharactereisticExceptionLabel; break;
+                    case BLUETOOTH_STATE.EXCEPTION_CONNECT: status = AppResources.GeneralBluetoothConnectExceptionLabel; break;
+                    case BLUETOOTH_STATE.EXCEPTION_SUBSCRIBE: status = AppResources.GeneralBluetoothSubscribeExceptionLabel; break;
+                    case BLUETOOTH_STATE.EXCEPTION_WRITE_LED: status = AppResources.GeneralBluetoothWriteLEDExceptionLabel; break;
+                    case BLUETOOTH_STATE.EXCEPTION_GET_SERVICES: status = AppResources.GeneralBluetoothGetServicesExceptionLabel; break;
+                    case BLUETOOTH_STATE.EXCEPTION_GET_JUMP_MAT_SERVICE: status = AppResources.GeneralBluetoothGetJumpMatServiceExceptionLabel; break;
+                    case BLUETOOTH_STATE.EXCEPTION_DISCONNECT: status = AppResources.GeneralBluetoothDisconnectExceptionLabel; break;
+                    case BLUETOOTH_STATE.EXCEPTION_DEVICE_DISCOVERED: status = AppResources.GeneralBluetoothDeviceDiscoveredExceptionLabel; break;
+                    case BLUETOOTH_STATE.EXCEPTION_GET_CHARACTERISTIC: status = AppResources.GeneralBluetoothGetCharactereisticExceptionLabel; break;
 
                     case BLUETOOTH_STATE.UNKNOWN:
                     default: status = AppResources.GeneralBluetoothStateUnknownLabel; break;

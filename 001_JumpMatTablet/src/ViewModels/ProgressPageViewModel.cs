@@ -176,7 +176,7 @@ namespace JumpMatTablet.ViewModels
 		//
 		public bool IsMovementVisible
 		{
-			get { return HasSelectedJumpType && (SelectedJumpType.EnumValue == Models.JumpType.VERTICAL_JUMP_ENUM_VALUE); }
+			get { return HasSelectedJumpType && (SelectedJumpType.EnumValue == Models.JumpTypeList.JUMP_ONLY_ENUM_VALUE); }
 		}
 
 		//
@@ -184,7 +184,7 @@ namespace JumpMatTablet.ViewModels
 		//
 		public bool IsTypeVisible
 		{
-			get { return HasSelectedJumpType && (SelectedJumpType.EnumValue == Models.JumpType.VERTICAL_JUMP_ENUM_VALUE); }
+			get { return HasSelectedJumpType && (SelectedJumpType.EnumValue == Models.JumpTypeList.JUMP_ONLY_ENUM_VALUE); }
 		}
 
 		//
@@ -645,22 +645,20 @@ namespace JumpMatTablet.ViewModels
 				var filteredTests = new List<FormattedTest>();
 				if (m_tests != null && HasSelectedJumpType)
 				{
-					int attributes = (int)Test.Jump.JumpAttributes.ATTRIBUTES_NONE;
+					int attributes = 0;
 					if (IsTypeVisible)
 					{
 						if (String.Compare(m_selectedJumpAttributeLeg, Resx.AppResources.TestPageJumpAttributeLegBothPickerOption, StringComparison.Ordinal) != 0)
 						{
 							if (String.Compare(m_selectedJumpAttributeLeg, Resx.AppResources.TestPageJumpAttributeLegSingleRightPickerOption, StringComparison.Ordinal) == 0)
 							{
-								// The right-leg picker option maps to the left-leg-only attribute,
-								// and the left option to the right-leg-only attribute.
-								// OnNavigatingTo applies the same crossed mapping in reverse, so
-								// both places must change together.
-								attributes += (int)Test.Jump.JumpAttributes.ATTRIBUTES_LEFT_LEG_ONLY;
+								// Each leg option maps to its own leg's attribute, as TestPage
+								// saves it; OnNavigatingTo maps it back the same way.
+								attributes += (int)Models.JumpTypeList.JUMP_ATTRIBUTE_RIGHT_LEG_ONLY;
 							}
 							else if (String.Compare(m_selectedJumpAttributeLeg, Resx.AppResources.TestPageJumpAttributeLegSingleLeftPickerOption, StringComparison.Ordinal) == 0)
 							{
-								attributes += (int)Test.Jump.JumpAttributes.ATTRIBUTES_RIGHT_LEG_ONLY;
+								attributes += (int)Models.JumpTypeList.JUMP_ATTRIBUTE_LEFT_LEG_ONLY;
 							}
 						}
 					}
@@ -669,7 +667,7 @@ namespace JumpMatTablet.ViewModels
 					{
 						if (String.Compare(m_selectedJumpAttributeMovement, Resx.AppResources.TestPageJumpAttributeNonCounterMovementPickerOption, StringComparison.Ordinal) == 0)
 						{
-							attributes += (int)Test.Jump.JumpAttributes.ATTRIBUTES_NON_COUNTER_MOVEMENT_JUMP;
+							attributes += (int)Models.JumpTypeList.JUMP_ATTRIBUTE_NON_COUNTER_MOVEMENT;
 						}
 					}
 
@@ -773,13 +771,13 @@ namespace JumpMatTablet.ViewModels
 				if (attributes != null)
 				{
 					// attributes
-					if ((attributes & (int)Test.Jump.JumpAttributes.ATTRIBUTES_LEFT_LEG_ONLY) == (int)Test.Jump.JumpAttributes.ATTRIBUTES_LEFT_LEG_ONLY)
+					if ((attributes & (int)Models.JumpTypeList.JUMP_ATTRIBUTE_RIGHT_LEG_ONLY) == (int)Models.JumpTypeList.JUMP_ATTRIBUTE_RIGHT_LEG_ONLY)
 					{
-						// Mirrors the crossed mapping in TestsFiltered: a left-leg-only attribute
+						// Mirrors the mapping in TestsFiltered: a right-leg-only attribute
 						// selects the right-leg picker option.
 						SelectedVerticalJumpType = m_jumpAttributeLeg.Find(a => String.Compare(a, Resx.AppResources.TestPageJumpAttributeLegSingleRightPickerOption, StringComparison.Ordinal) == 0);
 					}
-					else if ((attributes & (int)Test.Jump.JumpAttributes.ATTRIBUTES_RIGHT_LEG_ONLY) == (int)Test.Jump.JumpAttributes.ATTRIBUTES_RIGHT_LEG_ONLY)
+					else if ((attributes & (int)Models.JumpTypeList.JUMP_ATTRIBUTE_LEFT_LEG_ONLY) == (int)Models.JumpTypeList.JUMP_ATTRIBUTE_LEFT_LEG_ONLY)
 					{
 						SelectedVerticalJumpType = m_jumpAttributeLeg.Find(a => String.Compare(a, Resx.AppResources.TestPageJumpAttributeLegSingleLeftPickerOption, StringComparison.Ordinal) == 0);
 					}
@@ -788,7 +786,7 @@ namespace JumpMatTablet.ViewModels
 						SelectedVerticalJumpType = m_jumpAttributeLeg.Find(a => String.Compare(a, Resx.AppResources.TestPageJumpAttributeLegBothPickerOption, StringComparison.Ordinal) == 0);
 					}
 
-					if ((attributes & (int)Test.Jump.JumpAttributes.ATTRIBUTES_NON_COUNTER_MOVEMENT_JUMP) == (int)Test.Jump.JumpAttributes.ATTRIBUTES_NON_COUNTER_MOVEMENT_JUMP)
+					if ((attributes & (int)Models.JumpTypeList.JUMP_ATTRIBUTE_NON_COUNTER_MOVEMENT) == (int)Models.JumpTypeList.JUMP_ATTRIBUTE_NON_COUNTER_MOVEMENT)
 					{
 						SelectedVerticalJumpMovement = m_jumpAttributeMovement.Find(a => String.Compare(a, Resx.AppResources.TestPageJumpAttributeNonCounterMovementPickerOption, StringComparison.Ordinal) == 0);
 					}
@@ -829,25 +827,25 @@ namespace JumpMatTablet.ViewModels
 				// earlier default stays.
 				switch (SelectedJumpType.EnumValue)
 				{
-					case Models.JumpType.VERTICAL_JUMP_ENUM_VALUE:
+					case Models.JumpTypeList.JUMP_ONLY_ENUM_VALUE:
 						{
 							metricLabel = Resx.AppResources.ProgressPageHeightMetricLabel;
 						}
 						break;
 
-					case Models.JumpType.DROP_JUMP_30CM_ENUM_VALUE:
+					case Models.JumpTypeList.REBOUND_JUMP_ENUM_VALUE:
 						{
 							metricLabel = Resx.AppResources.ProgressPageContactTimeMetricLabel;
 						}
 						break;
 
-					case Models.JumpType.DROP_JUMP_60CM_ENUM_VALUE:
+					case Models.JumpTypeList.REPEAT_JUMP_ENUM_VALUE:
 						{
 							metricLabel = Resx.AppResources.ProgressPageHeightMetricLabel;
 						}
 						break;
 
-					case Models.JumpType.DROP_JUMP_MAX_ENUM_VALUE:
+					case Models.JumpTypeList.DROP_JUMP_ENUM_VALUE:
 						{
 							metricLabel = Resx.AppResources.ProgressPageContactTimeMetricLabel;
 						}
@@ -914,35 +912,35 @@ namespace JumpMatTablet.ViewModels
 			{
 				// Metrics are offered only for data the jump type records. The list order follows
 				// the order of these checks.
-				if ((SelectedJumpType.DataBitfield & (uint)Test.JumpData.DataBitfield.WEIGHT) != 0)
+				if ((SelectedJumpType.DataBitfield & Models.FormattedJumpData.BITFIELD_WEIGHT) != 0)
 				{
 					m_metricList.Add(Resx.AppResources.ProgressPageWeightMetricLabel);
 				}
-				if ((SelectedJumpType.DataBitfield & (uint)Test.JumpData.DataBitfield.FLIGHT_TME) != 0)
+				if ((SelectedJumpType.DataBitfield & Models.FormattedJumpData.BITFIELD_FLIGHT_TIME) != 0)
 				{
 					m_metricList.Add(Resx.AppResources.ProgressPageFlightTimeMetricLabel);
 				}
-				if ((SelectedJumpType.DataBitfield & (uint)Test.JumpData.DataBitfield.CONTACT_TIME) != 0)
+				if ((SelectedJumpType.DataBitfield & Models.FormattedJumpData.BITFIELD_CONTACT_TIME) != 0)
 				{
 					m_metricList.Add(Resx.AppResources.ProgressPageContactTimeMetricLabel);
 				}
-				if ((SelectedJumpType.DataBitfield & (uint)Test.JumpData.DataBitfield.HEIGHT) != 0)
+				if ((SelectedJumpType.DataBitfield & Models.FormattedJumpData.BITFIELD_HEIGHT) != 0)
 				{
 					m_metricList.Add(Resx.AppResources.ProgressPageHeightMetricLabel);
 				}
-				if ((SelectedJumpType.DataBitfield & (uint)Test.JumpData.DataBitfield.REACTIVE_STRENGTH_INDEX) != 0)
+				if ((SelectedJumpType.DataBitfield & Models.FormattedJumpData.BITFIELD_RSI) != 0)
 				{
 					m_metricList.Add(Resx.AppResources.ProgressPageRSIMetricLabel);
 				}
-				if ((SelectedJumpType.DataBitfield & (uint)Test.JumpData.DataBitfield.VELOCITY) != 0)
+				if ((SelectedJumpType.DataBitfield & Models.FormattedJumpData.BITFIELD_VELOCITY) != 0)
 				{
 					m_metricList.Add(Resx.AppResources.ProgressPageVelocityMetricLabel);
 				}
-				if ((SelectedJumpType.DataBitfield & (uint)Test.JumpData.DataBitfield.POWER) != 0)
+				if ((SelectedJumpType.DataBitfield & Models.FormattedJumpData.BITFIELD_POWER) != 0)
 				{
 					m_metricList.Add(Resx.AppResources.ProgressPagePowerMetricLabel);
 				}
-				if ((SelectedJumpType.DataBitfield & (uint)Test.JumpData.DataBitfield.ENERGY) != 0)
+				if ((SelectedJumpType.DataBitfield & Models.FormattedJumpData.BITFIELD_ENERGY) != 0)
 				{
 					m_metricList.Add(Resx.AppResources.ProgressPageEnergyMetricLabel);
 				}

@@ -152,7 +152,7 @@ namespace JumpMatTablet.ViewModels
 		{
 			get
 			{
-				return m_jumpType != null && m_jumpType.EnumValue == JUMP_TYPES.ONLY_JUMP;
+				return m_jumpType != null && m_jumpType.EnumValue == JumpTypeList.JUMP_ONLY_ENUM_VALUE;
 			}
 		}
 
@@ -160,7 +160,7 @@ namespace JumpMatTablet.ViewModels
 		{
 			get
 			{
-				return m_jumpType != null && m_jumpType.EnumValue == JUMP_TYPES.ONLY_JUMP;
+				return m_jumpType != null && m_jumpType.EnumValue == JumpTypeList.JUMP_ONLY_ENUM_VALUE;
 			}
 		}
 
@@ -243,16 +243,16 @@ namespace JumpMatTablet.ViewModels
 				{
 					switch (JumpType.EnumValue)
 					{
-						case JUMP_TYPES.ONLY_JUMP:
+						case JumpTypeList.JUMP_ONLY_ENUM_VALUE:
 							title = AppResources.JumpOnlyModeTitle;
 							break;
-						case JUMP_TYPES.REBOUND_JUMP:
+						case JumpTypeList.REBOUND_JUMP_ENUM_VALUE:
 							title = AppResources.ReboundModeTitle;
 							break;
-						case JUMP_TYPES.REPEAT_JUMP:
+						case JumpTypeList.REPEAT_JUMP_ENUM_VALUE:
 							title = AppResources.RepeatModeTitle;
 							break;
-						case JUMP_TYPES.DROP_JUMP:
+						case JumpTypeList.DROP_JUMP_ENUM_VALUE:
 							title = AppResources.DropModeTitle;
 							break;
 					}
@@ -291,7 +291,7 @@ namespace JumpMatTablet.ViewModels
 		{
 			get
 			{
-				return (BluetoothState == BLUETOOTH_STATE.CONNECTED &&
+				return (BluetoothState == BLUETOOTH_STATE.JUMPMAT_CONNECTED &&
 					string.Compare(m_bluetoothService.DeviceName, PairedDeviceName, StringComparison.OrdinalIgnoreCase) == 0);
 			}
 		}
@@ -456,13 +456,13 @@ namespace JumpMatTablet.ViewModels
 							// drop jump, which starts off the mat.
 							switch (JumpType.EnumValue)
 							{
-								case JUMP_TYPES.ONLY_JUMP:
-								case JUMP_TYPES.REBOUND_JUMP:
-								case JUMP_TYPES.REPEAT_JUMP:
+								case JumpTypeList.JUMP_ONLY_ENUM_VALUE:
+								case JumpTypeList.REBOUND_JUMP_ENUM_VALUE:
+								case JumpTypeList.REPEAT_JUMP_ENUM_VALUE:
 									output = AppResources.TestPageStandOnJumpMatLabel;
 									break;
 
-								case JUMP_TYPES.DROP_JUMP:
+								case JumpTypeList.DROP_JUMP_ENUM_VALUE:
 									output = AppResources.TestPageStandOffJumpMatLabel;
 									break;
 							}
@@ -476,7 +476,7 @@ namespace JumpMatTablet.ViewModels
 						case TEST_STATE.IN_PROGRESS:
 
 
-							if (JumpType.EnumValue == JUMP_TYPES.REBOUND_JUMP)
+							if (JumpType.EnumValue == JumpTypeList.REBOUND_JUMP_ENUM_VALUE)
 							{
 								if (m_reboundInitialJump == null)
 								{
@@ -503,7 +503,7 @@ namespace JumpMatTablet.ViewModels
 				}
 				else
 				{
-					if (BluetoothState != BLUETOOTH_STATE.CONNECTED)
+					if (BluetoothState != BLUETOOTH_STATE.JUMPMAT_CONNECTED)
 					{
 						output = AppResources.TestPageNoJumpMatLabel;
 					}
@@ -552,16 +552,16 @@ namespace JumpMatTablet.ViewModels
 			{
 				switch (JumpType.EnumValue)
 				{
-					case JUMP_TYPES.ONLY_JUMP:
-					case JUMP_TYPES.REPEAT_JUMP:
-					case JUMP_TYPES.DROP_JUMP:
+					case JumpTypeList.JUMP_ONLY_ENUM_VALUE:
+					case JumpTypeList.REPEAT_JUMP_ENUM_VALUE:
+					case JumpTypeList.DROP_JUMP_ENUM_VALUE:
 
 						// Rebound jumps need the initial jump before Done is enabled, while other
 						// types need at least one completed jump.
 						output = CompletedJumps.Any();
 
 						break;
-					case JUMP_TYPES.REBOUND_JUMP:
+					case JumpTypeList.REBOUND_JUMP_ENUM_VALUE:
 
 						output = m_reboundInitialJump != null;
 
@@ -580,7 +580,7 @@ namespace JumpMatTablet.ViewModels
 			if (IsSignedIn && HasDatabaseService && CompletedJumps.Any())
 			{
 				// Drop Jump Height - take this from the settings
-				var dropJumpHeight = m_jumpType.EnumValue == JUMP_TYPES.DROP_JUMP ? Settings.DropJumpHeight : 0;
+				var dropJumpHeight = m_jumpType.EnumValue == JumpTypeList.DROP_JUMP_ENUM_VALUE ? Settings.DropJumpHeight : 0;
 
 				// 0 Both / 1 Right etc.
 				var sidedness = 0;
@@ -593,12 +593,12 @@ namespace JumpMatTablet.ViewModels
 				{
 					if (string.Compare(m_selectedJumpAttributeLeg, AppResources.TestPageJumpAttributeLegSingleRightPickerOption, StringComparison.Ordinal) == 0)
 					{
-						sidedness += DatabaseTestSidedness.RIGHT;
+						sidedness += JumpTypeList.JUMP_ATTRIBUTE_RIGHT_LEG_ONLY;
 					}
 					else
 					if (string.Compare(m_selectedJumpAttributeLeg, AppResources.TestPageJumpAttributeLegSingleLeftPickerOption, StringComparison.Ordinal) == 0)
 					{
-						sidedness += DatabaseTestSidedness.LEFT;
+						sidedness += JumpTypeList.JUMP_ATTRIBUTE_LEFT_LEG_ONLY;
 					}
 				}
 
@@ -606,7 +606,7 @@ namespace JumpMatTablet.ViewModels
 				if (IsJumpAttributeMovementVisible &&
 					string.Compare(m_selectedJumpAttributeMovement, AppResources.TestPageJumpAttributeNonCounterMovementPickerOption, StringComparison.Ordinal) == 0)
 				{
-					sidedness += DatabaseTestSidedness.COUNTER_MOVEMENT_NOT_USED;
+					sidedness += JumpTypeList.JUMP_ATTRIBUTE_NON_COUNTER_MOVEMENT;
 				}
 
 				// Create the database entry for this test, with sidedness as an attribute - then for each presence of each bit will be valid
@@ -740,7 +740,7 @@ namespace JumpMatTablet.ViewModels
 			if (HasBluetoothService)
 			{
 				// Turn off LEDs on the Jump Mat
-				m_bluetoothService.CurrentLEDState = LED_STATE.IN_USE_OFF;
+				m_bluetoothService.CurrentLEDState = LED_STATE.OFF;
 			}
 
 			UnSubscribeToBluetoothEvents();
@@ -803,9 +803,9 @@ namespace JumpMatTablet.ViewModels
 
 						switch (JumpType.EnumValue)
 						{
-							case JUMP_TYPES.ONLY_JUMP:
-							case JUMP_TYPES.REPEAT_JUMP:
-							case JUMP_TYPES.REBOUND_JUMP:
+							case JumpTypeList.JUMP_ONLY_ENUM_VALUE:
+							case JumpTypeList.REPEAT_JUMP_ENUM_VALUE:
+							case JumpTypeList.REBOUND_JUMP_ENUM_VALUE:
 								// Standing on the mat (active) readies jump, repeat and rebound
 								// tests. A drop jump instead needs the mat clear, including when
 								// no event has yet arrived.
@@ -817,7 +817,7 @@ namespace JumpMatTablet.ViewModels
 									TestState = TestPageViewModel.TEST_STATE.READY;
 								}
 								break;
-							case JUMP_TYPES.DROP_JUMP:
+							case JumpTypeList.DROP_JUMP_ENUM_VALUE:
 								if (!HasInputEvent || !m_inputEvent.Active)
 								{
 									// Store this event
@@ -834,9 +834,9 @@ namespace JumpMatTablet.ViewModels
 						{
 							switch (JumpType.EnumValue)
 							{
-								case JUMP_TYPES.ONLY_JUMP:
-								case JUMP_TYPES.REPEAT_JUMP:
-								case JUMP_TYPES.REBOUND_JUMP:
+								case JumpTypeList.JUMP_ONLY_ENUM_VALUE:
+								case JumpTypeList.REPEAT_JUMP_ENUM_VALUE:
+								case JumpTypeList.REBOUND_JUMP_ENUM_VALUE:
 									// For jump-from-mat types the test starts when the athlete
 									// leaves the mat. That event's Received time becomes
 									// m_startTime, which Done uses to create the test row and then
@@ -852,7 +852,7 @@ namespace JumpMatTablet.ViewModels
 										TestState = TestPageViewModel.TEST_STATE.IN_PROGRESS;
 									}
 									break;
-								case JUMP_TYPES.DROP_JUMP:
+								case JumpTypeList.DROP_JUMP_ENUM_VALUE:
 									// A drop jump starts on first landing, so the start time is
 									// the first active event.
 									if (m_inputEvent.Active)
@@ -876,7 +876,7 @@ namespace JumpMatTablet.ViewModels
 							StoreInputEvent();
 
 							var lastEvent = LastEvent;
-							if (JumpType.EnumValue == JUMP_TYPES.ONLY_JUMP || JumpType.EnumValue == JUMP_TYPES.REPEAT_JUMP)
+							if (JumpType.EnumValue == JumpTypeList.JUMP_ONLY_ENUM_VALUE || JumpType.EnumValue == JumpTypeList.REPEAT_JUMP_ENUM_VALUE)
 							{
 								// Active event AND at least 3 events
 								if (lastEvent.Active && InputEventCount >= 3)
@@ -909,7 +909,7 @@ namespace JumpMatTablet.ViewModels
 										}
 
 										// If this is an only jump and it is the 5th jump OR a repeat jump of the 6th time then this test is DONE
-										if ((JumpType.EnumValue == JUMP_TYPES.ONLY_JUMP && JumpCount == 5) || (JumpType.EnumValue == JUMP_TYPES.REPEAT_JUMP && JumpCount == 6))
+										if ((JumpType.EnumValue == JumpTypeList.JUMP_ONLY_ENUM_VALUE && JumpCount == 5) || (JumpType.EnumValue == JumpTypeList.REPEAT_JUMP_ENUM_VALUE && JumpCount == 6))
 										{
 											TestState = TestPageViewModel.TEST_STATE.STOP;
 										}
@@ -917,7 +917,7 @@ namespace JumpMatTablet.ViewModels
 								}
 							}
 							else
-							if (JumpType.EnumValue == JUMP_TYPES.DROP_JUMP)
+							if (JumpType.EnumValue == JumpTypeList.DROP_JUMP_ENUM_VALUE)
 							{
 								// Inactive event AND at least 2 events
 								if (!lastEvent.Active && InputEventCount >= 2)
@@ -956,7 +956,7 @@ namespace JumpMatTablet.ViewModels
 								}
 							}
 							else
-							if (JumpType.EnumValue == JUMP_TYPES.REBOUND_JUMP)
+							if (JumpType.EnumValue == JumpTypeList.REBOUND_JUMP_ENUM_VALUE)
 							{
 								// Active event AND at least 3 events
 								if (lastEvent.Active && InputEventCount >= 3)
@@ -1032,19 +1032,19 @@ namespace JumpMatTablet.ViewModels
 				{
 					case TEST_STATE.PREPARE:
 						InstructionColour = GetHexColourFromStaticResource("JumpMatOrange");
-						JumpMatLight = LED_STATE.WAITING_FOR_DATA;
+						JumpMatLight = LED_STATE.AMBER;
 						break;
 					case TEST_STATE.READY:
 						InstructionColour = GetHexColourFromStaticResource("JumpMatGreen");
-						JumpMatLight = LED_STATE.IN_USE_ON;
+						JumpMatLight = LED_STATE.GREEN;
 						break;
 					case TEST_STATE.IN_PROGRESS:
 						InstructionColour = GetHexColourFromStaticResource("JumpMatOrange");
-						JumpMatLight = LED_STATE.WAITING_FOR_DATA;
+						JumpMatLight = LED_STATE.AMBER;
 						break;
 					case TEST_STATE.STOP:
 						InstructionColour = GetHexColourFromStaticResource("JumpMatRed");
-						JumpMatLight = LED_STATE.WAITING_FOR_SENSOR;
+						JumpMatLight = LED_STATE.RED;
 						break;
 				}
 			}
@@ -1053,7 +1053,7 @@ namespace JumpMatTablet.ViewModels
 				// Without the paired mat, the light is sent IN_USE_OFF. The service is still
 				// called when present, even if the mat is not connected.
 				InstructionColour = GetHexColourFromStaticResource("JumpMatRed");
-				JumpMatLight = LED_STATE.IN_USE_OFF;
+				JumpMatLight = LED_STATE.OFF;
 			}
 		}
 	}

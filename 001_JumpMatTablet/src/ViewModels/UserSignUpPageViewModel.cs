@@ -222,7 +222,7 @@ namespace JumpMatTablet.ViewModels
                                 double athlete_weight = 0;
                                 // If the lookup or the admin flag fails, no dialog appears, yet
                                 // the flow still goes on to pairing.
-                                if (m_databaseService.VerifyAthlete(name, m_pin, out athlete_id, out athlete_weight) && m_databaseService.SetAdminAccount(athlete_id) && HasDialogService)
+                                if (m_databaseService.VerifyAthlete(name, m_pin, ref athlete_id, ref athlete_weight) && m_databaseService.SetAdminAccount(athlete_id) && HasDialogService)
                                 {
                                     await DisplayModelDialogOk(Resx.AppResources.UserSignUpPageAdminCreatedDialogTitle, string.Format(Resx.AppResources.UserSignUpPageAdminCreatedDialogBody, name));
                                 }

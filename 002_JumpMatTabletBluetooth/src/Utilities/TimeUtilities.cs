@@ -1,6 +1,6 @@
 using System;
 
-namespace JumpMatTablet.Bluetooth.Utilities
+namespace JumpMatTablet.Utilities
 {
     /// <summary>
     /// Helpers for millisecond conversions based on DateTime ticks; one millisecond is 10,000
