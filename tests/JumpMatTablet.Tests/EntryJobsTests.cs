@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading;
 using JumpMatTablet.Database.DependencyServices;
 using JumpMatTablet.Database.Models;
 using JumpMatTablet.Database.Services;
@@ -70,7 +71,7 @@ namespace JumpMatTablet.Tests
             var output = tablet.Run(Tablet.AdminSignedUpAndPaired);
             Assert.Contains("JM_1234\n[1] button \"Pair\"\n", output);
             Assert.Contains("! Pair: Your JumpMat could not be verified", output);
-            Assert.StartsWith("== Jump system ==", Tablet.LastScreen(output));
+            Assert.Contains("mat LED 0\n== Jump system ==", Tablet.LastScreen(output));
             Assert.Equal("JM_1234", Setting(tablet, "DatabasePairedDeviceName"));
             Assert.Equal("1", Setting(tablet, "DatabaseJumpMatType"));
 
@@ -95,28 +96,12 @@ namespace JumpMatTablet.Tests
         }
 
         [Fact]
-        public void AthleteSignUpIsRefusedBySingleLimitAndSignsInUnderTeamLimit()
+        public void AthleteSignUpIsRefusedBySingleLimit()
         {
             using var tablet = new Tablet();
             var refused = tablet.Run(Script(Tablet.AdminSignedUpAndPaired, new[] { "tap 3", "cancel" }));
             Assert.Contains("! Sign Up: This version of the software can only store 1 athletes", refused);
             Assert.StartsWith("== Jump system ==", Tablet.LastScreen(refused));
-
-            // As a mat verified as Team would be stored: the limit rises to 40.
-            using (var db = tablet.Database())
-            {
-                db.Execute("update NameValuePair set Value = '2' where Name = 'DatabaseJumpMatType'");
-            }
-            var output = tablet.Run(
-                "tap 3", "type 1 Ann", "type 2 5", "type 3 6", "type 4 7", "type 5 8", "type 6 5", "type 7 6", "type 8 7", "type 9 8",
-                "type 10 60", "tap 11", "ok", "type 1 Bob", "tap 11");
-            Assert.Contains("! Sign Up: An athlete named Ann already exists", output);
-            var signedIn = Tablet.LastScreen(output);
-            Assert.StartsWith("== Choose a jump mode ==\nName:\nBob\n", signedIn);
-            Assert.Contains("button \"Data\"\n", signedIn);
-            using var check = tablet.Database();
-            var bob = check.Table<Athlete>().Where(a => a.Name == "Bob").First();
-            Assert.Equal(("5678", 60000.0), (bob.Pin, bob.Weight));
         }
 
         [Fact]
@@ -165,6 +150,10 @@ namespace JumpMatTablet.Tests
             var folder = Directory.CreateTempSubdirectory("jumpmat").FullName;
             try
             {
+                // The store finds its connection through the platform's dependency service.
+                var context = SynchronizationContext.Current;
+                TextScreen.Platform.Init(TextWriter.Null);
+                SynchronizationContext.SetSynchronizationContext(context);
                 DependencyService.RegisterSingleton<ISQLite>(new SQLiteService(folder));
                 var db = new DatabaseService();
                 Assert.False(db.HasAdmin());

@@ -24,6 +24,17 @@ namespace JumpMatTablet.Tests
         /// <summary>From the user type page: logs the admin Ann in with PIN 1234, ending on the jump mode page.</summary>
         public static readonly string[] LogInAnn = { "tap 2", "pick 1 0", "type 2 1", "type 3 2", "type 4 3", "type 5 4", "tap 6" };
 
+        /// <summary>
+        /// From the jump mode page of a signed-in athlete: once the mat has connected, a jump-only test
+        /// (double leg, counter movement) of five jumps of 450 ms flight and 250 ms contact, saved with Done.
+        /// The first such test ends back on the jump mode page.
+        /// </summary>
+        public static readonly string[] OneJumpOnlyTest =
+        {
+            "wait 5", "tap 2", "mat on 1000 0", "mat off 1250 250", "mat on 1700 450", "mat off 1950 250", "mat on 2400 450",
+            "mat off 2650 250", "mat on 3100 450", "mat off 3350 250", "mat on 3800 450", "mat off 4050 250", "mat on 4500 450", "tap 4"
+        };
+
         public string DataFolder { get; } = Directory.CreateTempSubdirectory("jumpmat").FullName;
 
         public string Run(params string[] commands)

@@ -200,8 +200,7 @@ namespace JumpMatTablet.Models
         {
             get
             {
-                // Shows the raw stored weight, never converted to the selected unit.
-                return string.Format("{0:F2}", m_data.Weight);
+                return string.Format("{0:F2}", m_weightMetric != null ? m_weightMetric.ConvertFromGrams(m_data.Weight) : m_data.Weight);
             }
         }
 

@@ -586,7 +586,7 @@ namespace JumpMatTablet.ViewModels
 				var sidedness = 0;
 
 				// Sidedness is a bit sum: 0 means both legs, with RIGHT or LEFT added for a single
-				// leg and COUNTER_MOVEMENT_NOT_USED added on top. The pickers only count for only
+				// leg and NON_COUNTER_MOVEMENT added on top. The pickers only count for only
 				// jumps, so other types always save 0.
 				if (IsJumpAttributeLegVisible &&
 					string.Compare(m_selectedJumpAttributeLeg, AppResources.TestPageJumpAttributeLegBothPickerOption, StringComparison.Ordinal) != 0)
@@ -1050,7 +1050,7 @@ namespace JumpMatTablet.ViewModels
 			}
 			else
 			{
-				// Without the paired mat, the light is sent IN_USE_OFF. The service is still
+				// Without the paired mat, the light is sent OFF. The service is still
 				// called when present, even if the mat is not connected.
 				InstructionColour = GetHexColourFromStaticResource("JumpMatRed");
 				JumpMatLight = LED_STATE.OFF;
