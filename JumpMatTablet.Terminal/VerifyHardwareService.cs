@@ -6,7 +6,8 @@ using JumpMatTablet.DependencyServices;
 namespace JumpMatTablet.Terminal
 {
     /// <summary>
-    /// Looks the jump mat's name up in the dispatch list (a CSV file) downloaded from the given url.
+    /// Looks the jump mat's name up in the dispatch list (a CSV file of name, type rows) downloaded
+    /// from the given url.
     /// </summary>
     public class VerifyHardwareService : IVerifyHardwareService
     {
@@ -16,25 +17,19 @@ namespace JumpMatTablet.Terminal
         {
             try
             {
-                string dispatch_list;
-                try
+                using (var client = new HttpClient { Timeout = DOWNLOAD_TIMEOUT })
                 {
-                    using (var client = new HttpClient { Timeout = DOWNLOAD_TIMEOUT })
-                    {
-                        dispatch_list = await client.GetStringAsync(url);
-                    }
+                    return LookUp(await client.GetStringAsync(url), deviceName);
                 }
-                catch (HttpRequestException)
-                {
-                    return VERIFICATION_STATE.ERROR_NO_NETWORK;
-                }
-                catch (TaskCanceledException)
-                {
-                    // HttpClient reports its timeout as a cancellation.
-                    return VERIFICATION_STATE.ERROR_NO_NETWORK;
-                }
-
-                return LookUp(dispatch_list, deviceName);
+            }
+            catch (HttpRequestException)
+            {
+                return VERIFICATION_STATE.ERROR_NO_NETWORK;
+            }
+            catch (TaskCanceledException)
+            {
+                // HttpClient reports its timeout as a cancellation.
+                return VERIFICATION_STATE.ERROR_NO_NETWORK;
             }
             catch (Exception)
             {
@@ -42,55 +37,23 @@ namespace JumpMatTablet.Terminal
             }
         }
 
-        /// <summary>
-        /// Finds the row whose first column is the device name and answers by its type column
-        /// (the column headed "type", else the second).
-        /// </summary>
         private static VERIFICATION_STATE LookUp(string dispatch_list, string deviceName)
         {
-            string[] lines = dispatch_list.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
-            if (lines.Length == 0)
+            foreach (string line in dispatch_list.Split('\n'))
             {
-                return VERIFICATION_STATE.ERROR_EXCEPTION;
-            }
-
-            int type_column = Array.FindIndex(Cells(lines[0]), cell => cell.IndexOf("type", StringComparison.OrdinalIgnoreCase) >= 0);
-            if (type_column < 1)
-            {
-                type_column = 1;
-            }
-
-            foreach (string line in lines)
-            {
-                string[] cells = Cells(line);
-                if (0 != string.Compare(cells[0], deviceName, StringComparison.OrdinalIgnoreCase))
+                string[] cells = line.Split(',');
+                if (cells.Length > 1 && 0 == string.Compare(cells[0].Trim(), deviceName, StringComparison.OrdinalIgnoreCase))
                 {
-                    continue;
-                }
-                if (cells.Length <= type_column)
-                {
-                    return VERIFICATION_STATE.ERROR_EXCEPTION;
-                }
-                switch (cells[type_column].ToLowerInvariant())
-                {
-                    case "single": return VERIFICATION_STATE.SUCCESS_TYPE_SINGLE;
-                    case "team": return VERIFICATION_STATE.SUCCESS_TYPE_TEAM;
-                    case "unlimited": return VERIFICATION_STATE.SUCCESS_TYPE_UNLIMITED;
-                    default: return VERIFICATION_STATE.ERROR_EXCEPTION;
+                    switch (cells[1].Trim().ToLowerInvariant())
+                    {
+                        case "single": return VERIFICATION_STATE.SUCCESS_TYPE_SINGLE;
+                        case "team": return VERIFICATION_STATE.SUCCESS_TYPE_TEAM;
+                        case "unlimited": return VERIFICATION_STATE.SUCCESS_TYPE_UNLIMITED;
+                        default: return VERIFICATION_STATE.ERROR_EXCEPTION;
+                    }
                 }
             }
-
             return VERIFICATION_STATE.ERROR_NO_ENTRY;
-        }
-
-        private static string[] Cells(string line)
-        {
-            string[] cells = line.Split(',');
-            for (int i = 0; i < cells.Length; i++)
-            {
-                cells[i] = cells[i].Trim().Trim('"').Trim();
-            }
-            return cells;
         }
     }
 }

@@ -146,27 +146,13 @@ namespace TextScreen
             int space = rest.IndexOf(' ');
             string text = space < 0 ? string.Empty : rest.Substring(space + 1);
 
-            switch (view)
+            if (view is Entry entry)
             {
-                case Entry entry:
-                    if (entry.IsReadOnly)
-                    {
-                        Refuse("the entry is read-only");
-                        return;
-                    }
-                    entry.Text = Limit(text, entry.MaxLength);
-                    break;
-                case Editor editor:
-                    if (editor.IsReadOnly)
-                    {
-                        Refuse("the entry is read-only");
-                        return;
-                    }
-                    editor.Text = Limit(text, editor.MaxLength);
-                    break;
-                default:
-                    Refuse("not an entry");
-                    break;
+                entry.Text = Limit(text, entry.MaxLength);
+            }
+            else
+            {
+                Refuse("not an entry");
             }
         }
 

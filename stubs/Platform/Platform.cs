@@ -31,11 +31,6 @@ namespace TextScreen
         public static MainLoop Loop { get; private set; }
 
         /// <summary>
-        /// The last screen printed.
-        /// </summary>
-        public static string LastScreen { get; private set; } = string.Empty;
-
-        /// <summary>
         /// Installs the platform on the calling thread, printing to the given output.
         /// </summary>
         public static void Init(TextWriter output)
@@ -46,7 +41,6 @@ namespace TextScreen
             s_visibleRoot = null;
             s_visiblePage = null;
             s_quit = false;
-            LastScreen = string.Empty;
 
             Loop = new MainLoop(Report);
             SynchronizationContext.SetSynchronizationContext(new LoopSynchronizationContext(Loop));
@@ -156,7 +150,6 @@ namespace TextScreen
                     screen += AlertLine(s_alerts.Peek()) + Environment.NewLine;
                 }
             }
-            LastScreen = screen;
             lock (s_outputLock)
             {
                 s_output.Write(screen);

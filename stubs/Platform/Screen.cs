@@ -57,9 +57,6 @@ namespace TextScreen
                 case Entry entry:
                     text.AppendLine(Number(entry, targets) + "entry " + Quote(entry.Placeholder) + " = " + Quote(entry.Text) + Disabled(entry));
                     return;
-                case Editor editor:
-                    text.AppendLine(Number(editor, targets) + "entry " + Quote(editor.Placeholder) + " = " + Quote(editor.Text) + Disabled(editor));
-                    return;
                 case Picker picker:
                     string selected = picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count ? picker.Items[picker.SelectedIndex] : string.Empty;
                     text.AppendLine(Number(picker, targets) + "picker " + Quote(picker.Title) + " = " + Quote(selected)

@@ -19,20 +19,9 @@ namespace JumpMatTablet.Tests
     /// </summary>
     public class EntryJobsTests
     {
-        static string[] Script(params string[][] parts)
-        {
-            return parts.SelectMany(p => p).ToArray();
-        }
-
         static string[] Titles(string output)
         {
             return Regex.Matches(output, "^== (.*) ==$", RegexOptions.Multiline).Select(m => m.Groups[1].Value).ToArray();
-        }
-
-        static string Setting(Tablet tablet, string name)
-        {
-            using var db = tablet.Database();
-            return db.Table<NameValuePair>().Where(p => p.Name == name).First().Value;
         }
 
         [Fact]
@@ -61,7 +50,7 @@ namespace JumpMatTablet.Tests
             using var db = tablet.Database();
             var admin = db.Table<Athlete>().Single();
             Assert.Equal(("Ann", "1234", 70000.0), (admin.Name, admin.Pin, admin.Weight));
-            Assert.Equal(admin.Id.ToString(), Setting(tablet, "DatabaseAdminUser"));
+            Assert.Equal(admin.Id.ToString(), tablet.Setting("DatabaseAdminUser"));
         }
 
         [Fact]
@@ -72,11 +61,11 @@ namespace JumpMatTablet.Tests
             Assert.Contains("JM_1234\n[1] button \"Pair\"\n", output);
             Assert.Contains("! Pair: Your JumpMat could not be verified", output);
             Assert.Contains("mat LED 0\n== Jump system ==", Tablet.LastScreen(output));
-            Assert.Equal("JM_1234", Setting(tablet, "DatabasePairedDeviceName"));
-            Assert.Equal("1", Setting(tablet, "DatabaseJumpMatType"));
+            Assert.Equal("JM_1234", tablet.Setting("DatabasePairedDeviceName"));
+            Assert.Equal("1", tablet.Setting("DatabaseJumpMatType"));
 
             // From Admin, the refusal's Contact choice opens the contact page and Pair goes back.
-            var again = tablet.Run(Script(Tablet.LogInAnn, new[] { "tap 10", "tap 5", "wait 5", "tap 1", "cancel" }));
+            var again = tablet.Run(Tablet.Script(Tablet.LogInAnn, new[] { "tap 10", "tap 5", "wait 5", "tap 1", "cancel" }));
             var admin = Tablet.LastScreen(again);
             Assert.StartsWith("open http://www.fslscoreboards.example/contact/", admin);
             Assert.Contains("== Admin ==", admin);
@@ -87,7 +76,7 @@ namespace JumpMatTablet.Tests
         public void GuestOpensJumpModeNotSignedIn()
         {
             using var tablet = new Tablet();
-            var guest = Tablet.LastScreen(tablet.Run(Script(Tablet.AdminSignedUpAndPaired, new[] { "tap 1" })));
+            var guest = Tablet.LastScreen(tablet.Run(Tablet.Script(Tablet.AdminSignedUpAndPaired, new[] { "tap 1" })));
             Assert.StartsWith("== Choose a jump mode ==\nName:\nGuest\n", guest);
             Assert.Contains("button \"Data\" (disabled)", guest);
             Assert.Contains("button \"Progress\" (disabled)", guest);
@@ -99,7 +88,7 @@ namespace JumpMatTablet.Tests
         public void AthleteSignUpIsRefusedBySingleLimit()
         {
             using var tablet = new Tablet();
-            var refused = tablet.Run(Script(Tablet.AdminSignedUpAndPaired, new[] { "tap 3", "cancel" }));
+            var refused = tablet.Run(Tablet.Script(Tablet.AdminSignedUpAndPaired, new[] { "tap 3", "cancel" }));
             Assert.Contains("! Sign Up: This version of the software can only store 1 athletes", refused);
             Assert.StartsWith("== Jump system ==", Tablet.LastScreen(refused));
         }
@@ -108,7 +97,7 @@ namespace JumpMatTablet.Tests
         public void LogInRefusesAWrongPinAndSignsInWithTheRightOne()
         {
             using var tablet = new Tablet();
-            var wrong = tablet.Run(Script(Tablet.AdminSignedUpAndPaired, Tablet.LogInAnn.Select(c => c == "type 5 4" ? "type 5 9" : c).ToArray(), new[] { "ok" }));
+            var wrong = tablet.Run(Tablet.Script(Tablet.AdminSignedUpAndPaired, Tablet.LogInAnn.Select(c => c == "type 5 4" ? "type 5 9" : c).ToArray(), new[] { "ok" }));
             Assert.Contains("! Log In: Unable to find athlete with the given name or passcode", wrong);
             var cleared = Tablet.LastScreen(wrong);
             Assert.Equal(4, Regex.Matches(cleared, "entry \"\" = \"\"").Count);
@@ -125,7 +114,7 @@ namespace JumpMatTablet.Tests
             using var tablet = new Tablet();
             tablet.Run(Tablet.AdminSignedUpAndPaired);
             // Back is button 5 on the jump-only page (after its two pickers) and 3 on the others.
-            var output = tablet.Run(Script(Tablet.LogInAnn, new[] { "tap 2", "tap 5", "tap 3", "tap 3", "tap 4", "tap 3", "tap 5", "tap 3", "tap 10" }));
+            var output = tablet.Run(Tablet.Script(Tablet.LogInAnn, new[] { "tap 2", "tap 5", "tap 3", "tap 3", "tap 4", "tap 3", "tap 5", "tap 3", "tap 10" }));
             Assert.Contains("[10] button \"Admin\"", output);
             var mode = "Choose a jump mode";
             Assert.Equal(new[] { mode, "Jump Only", mode, "Rebound Jump", mode, "Repeat Jump", mode, "Drop Jump", mode, "Admin" }, Titles(output).TakeLast(10));
@@ -136,7 +125,7 @@ namespace JumpMatTablet.Tests
         {
             using var tablet = new Tablet();
             tablet.Run(Tablet.AdminSignedUpAndPaired);
-            var output = tablet.Run(Script(Tablet.LogInAnn, new[] { "tap 9", "tap 1" }));
+            var output = tablet.Run(Tablet.Script(Tablet.LogInAnn, new[] { "tap 9", "tap 1" }));
             Assert.Equal(new[] { "Choose a jump mode", "Jump system", "Choose a jump mode" }, Titles(output).TakeLast(3));
             var guest = Tablet.LastScreen(output);
             Assert.Contains("Name:\nGuest\n", guest);

@@ -14,11 +14,6 @@ namespace JumpMatTablet.Tests
     /// </summary>
     public class JumpTestJobsTests
     {
-        static string[] Script(params IEnumerable<string>[] parts)
-        {
-            return parts.SelectMany(p => p).ToArray();
-        }
-
         /// <summary>Standing on the mat from mat time t, then one take-off and landing per contact/flight pair (ms).</summary>
         static IEnumerable<string> Jumps(int t, params int[] contactThenFlight)
         {
@@ -71,7 +66,7 @@ namespace JumpMatTablet.Tests
         {
             using var tablet = new Tablet();
             // Six jumps are fed; the test stops after five.
-            var output = tablet.Run(Script(Tablet.AdminSignedUpAndPaired, Tablet.LogInAnn, new[] { "tap 2" },
+            var output = tablet.Run(Tablet.Script(Tablet.AdminSignedUpAndPaired, Tablet.LogInAnn, new[] { "tap 2" },
                 Jumps(1000, 250, 450, 200, 500, 200, 500, 200, 500, 200, 500, 200, 500), new[] { "tap 4" }));
             Assert.Contains("Jumping in progress, 1 jumps complete\n", output);
             Assert.Contains("Jumps complete: 5\n", output);
@@ -88,7 +83,7 @@ namespace JumpMatTablet.Tests
         public void DoneAfterASecondTestOpensProgressChartingBothAndDoneReturnsToJumpMode()
         {
             using var tablet = new Tablet();
-            var output = tablet.Run(Script(Tablet.AdminSignedUpAndPaired, Tablet.LogInAnn,
+            var output = tablet.Run(Tablet.Script(Tablet.AdminSignedUpAndPaired, Tablet.LogInAnn,
                 new[] { "tap 2" }, Jumps(1000, 250, 450, 200, 500), new[] { "tap 4", "tap 2" }, Jumps(9000, 200, 400, 200, 420), new[] { "tap 4", "tap 7" }));
             var progress = After(output, "tap 4");
             Assert.StartsWith("mat LED 0\n== Progress ==", progress);
@@ -105,7 +100,7 @@ namespace JumpMatTablet.Tests
         public void MatLinkCarriesEventsToTheTestPageAndLedStatesToTheMat()
         {
             using var tablet = new Tablet();
-            var output = tablet.Run(Script(Tablet.AdminSignUp, new[] { "mat on 500 0" }, Tablet.AdminSignedUpAndPaired.Skip(Tablet.AdminSignUp.Length), Tablet.LogInAnn,
+            var output = tablet.Run(Tablet.Script(Tablet.AdminSignUp, new[] { "mat on 500 0" }, Tablet.AdminSignedUpAndPaired.Skip(Tablet.AdminSignUp.Length), Tablet.LogInAnn,
                 new[] { "tap 2", "mat on 1000 0", "mat off 1250 250", "mat on 1700 450", "tap 5" }));
             Assert.Contains("> mat on 500 0\n? the mat is not connected", output);
             Assert.Contains("> mat on 1000 0\nmat LED 1\n== Jump Only ==\nPlease jump when ready\n", output);
@@ -126,7 +121,7 @@ namespace JumpMatTablet.Tests
         {
             using var tablet = new Tablet();
             var feed = tile == 5 ? Drops(1000, times) : Jumps(1000, times);
-            var output = tablet.Run(Script(Tablet.AdminSignedUpAndPaired, Tablet.LogInAnn, new[] { "tap " + tile }, feed, new[] { "tap 2" }));
+            var output = tablet.Run(Tablet.Script(Tablet.AdminSignedUpAndPaired, Tablet.LogInAnn, new[] { "tap " + tile }, feed, new[] { "tap 2" }));
             Assert.Contains(shown, output);
             Assert.Equal(new[] { stored }, StoredJumps(tablet));
             using var db = tablet.Database();
@@ -138,7 +133,7 @@ namespace JumpMatTablet.Tests
         {
             using var tablet = new Tablet();
             var right_squat = new[] { "tap 2", "pick 1 1", "pick 2 1" };
-            var output = tablet.Run(Script(Tablet.AdminSignedUpAndPaired, Tablet.LogInAnn,
+            var output = tablet.Run(Tablet.Script(Tablet.AdminSignedUpAndPaired, Tablet.LogInAnn,
                 right_squat, Jumps(1000, 250, 450, 200, 500), new[] { "tap 3", "mat off 2600 200", "mat on 3000 400", "tap 4" },
                 right_squat, Jumps(9000, 200, 420), new[] { "tap 4" }));
             Assert.Contains("> tap 3\nmat LED 1\n== Jump Only ==\nPlease jump when ready\n[1] picker \"Type\" = \"Right Leg\"", output);
@@ -153,7 +148,7 @@ namespace JumpMatTablet.Tests
             Assert.Contains("\"Movement\" = \"Squat\"", progress);
             Assert.Equal(4, Series(progress).Length);
             // From the jump mode page: both legs and left leg find none of them, right leg both.
-            var filtered = tablet.Run(Script(Tablet.LogInAnn, new[] { "tap 7", "pick 1 0", "pick 3 1", "pick 2 2", "pick 2 1" }));
+            var filtered = tablet.Run(Tablet.Script(Tablet.LogInAnn, new[] { "tap 7", "pick 1 0", "pick 3 1", "pick 2 2", "pick 2 1" }));
             Assert.Contains("\"Select From Date\" = \"\" ()", After(filtered, "pick 3 1"));
             Assert.Contains("\"Select From Date\" = \"\" ()", After(filtered, "pick 2 2"));
             Assert.Matches("\"Select From Date\" = \"\\S*\" \\(\\S+ \\| \\S+\\)", After(filtered, "pick 2 1"));
@@ -163,7 +158,7 @@ namespace JumpMatTablet.Tests
         public void ProgressFromJumpModeComparesTheTwoChosenDates()
         {
             using var tablet = new Tablet();
-            tablet.Run(Script(Tablet.AdminSignedUpAndPaired, Tablet.LogInAnn, new[] { "tap 2" }, Jumps(1000, 250, 450, 200, 500), new[] { "tap 4" }));
+            tablet.Run(Tablet.Script(Tablet.AdminSignedUpAndPaired, Tablet.LogInAnn, new[] { "tap 2" }, Jumps(1000, 250, 450, 200, 500), new[] { "tap 4" }));
             using (var db = tablet.Database())
             {
                 var test = db.Table<Test>().Single();
@@ -172,7 +167,7 @@ namespace JumpMatTablet.Tests
                 db.Insert(new Jump { TestId = test.Id, TestIndex = 1, ContactTime = 200, FlightTime = 400 });
             }
 
-            var progress = Tablet.LastScreen(tablet.Run(Script(Tablet.LogInAnn, new[] { "tap 7", "pick 1 0", "pick 5 1", "pick 4 1" })));
+            var progress = Tablet.LastScreen(tablet.Run(Tablet.Script(Tablet.LogInAnn, new[] { "tap 7", "pick 1 0", "pick 5 1", "pick 4 1" })));
             Assert.Contains("\"Select Metric\" = \"Height\"", progress);
             // The earlier test, chosen as the first date, then today's.
             Assert.Equal(new[] { "(0, 196.2)", "(0, 196.2)", "(0, 248.316) (1, 306.563)", "(0, 248.316) (1, 306.563)" }, Series(progress));
@@ -184,7 +179,7 @@ namespace JumpMatTablet.Tests
         {
             using var tablet = new Tablet();
             tablet.Run(Tablet.AdminSignedUpAndPaired);
-            var output = tablet.Run(Script(new[] { "tap 1", "tap 1", "wait 5" }, Jumps(1000, 250, 450), new[] { "tap 4" }));
+            var output = tablet.Run(Tablet.Script(new[] { "tap 1", "tap 1", "wait 5" }, Jumps(1000, 250, 450), new[] { "tap 4" }));
             Assert.Contains("> tap 1\n== Jump Only ==\nPlease connect a JumpMat\n", output);
             Assert.Contains("> wait 5\nmat LED 2\n== Jump Only ==\nPlease stand on the JumpMat\n", output);
             Assert.Contains("Jumping in progress, 1 jumps complete\n", output);

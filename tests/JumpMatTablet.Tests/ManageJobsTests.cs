@@ -13,18 +13,7 @@ namespace JumpMatTablet.Tests
     /// </summary>
     public class ManageJobsTests
     {
-        static string[] Script(params string[][] parts)
-        {
-            return parts.SelectMany(p => p).ToArray();
-        }
-
-        static readonly string[] AnnWithOneTest = Script(Tablet.AdminSignedUpAndPaired, Tablet.LogInAnn, Tablet.OneJumpOnlyTest);
-
-        static string Setting(Tablet tablet, string name)
-        {
-            using var db = tablet.Database();
-            return db.Table<NameValuePair>().Where(p => p.Name == name).First().Value;
-        }
+        static readonly string[] AnnWithOneTest = Tablet.Script(Tablet.AdminSignedUpAndPaired, Tablet.LogInAnn, Tablet.OneJumpOnlyTest);
 
         static (int tests, int jumps) Stored(Tablet tablet)
         {
@@ -36,7 +25,7 @@ namespace JumpMatTablet.Tests
         public void DataShowsTheTestAndDeletesItAfterTheConfirm()
         {
             using var tablet = new Tablet();
-            var output = tablet.Run(Script(AnnWithOneTest, new[] { "tap 6", "pick 1 0", "tap 3", "cancel" }));
+            var output = tablet.Run(Tablet.Script(AnnWithOneTest, new[] { "tap 6", "pick 1 0", "tap 3", "cancel" }));
             Assert.Contains("! Delete Test: Are you sure you want to delete the test of", output);
             var shown = Tablet.LastScreen(output);
             Assert.Contains("Data for\nAnn\n", shown);
@@ -44,7 +33,7 @@ namespace JumpMatTablet.Tests
             Assert.Equal(5, Regex.Matches(shown, "\"70.00Kg \\| 450milliseconds \\| 250milliseconds \\| 248.32mm \\| 0.99 \\|").Count);
             Assert.Equal((1, 5), Stored(tablet));
 
-            var deleted = Tablet.LastScreen(tablet.Run(Script(Tablet.LogInAnn, new[] { "tap 6", "pick 1 0", "tap 3", "ok" })));
+            var deleted = Tablet.LastScreen(tablet.Run(Tablet.Script(Tablet.LogInAnn, new[] { "tap 6", "pick 1 0", "tap 3", "ok" })));
             Assert.Contains("[1] picker \"Select Test\" = \"\" ()", deleted);
             Assert.Contains("[3] button \"Delete\" (disabled)", deleted);
             Assert.Equal((0, 0), Stored(tablet));
@@ -54,7 +43,7 @@ namespace JumpMatTablet.Tests
         public void ExportWritesARowPerJumpAndHandsTheFileToTheShareService()
         {
             using var tablet = new Tablet();
-            var output = tablet.Run(Script(AnnWithOneTest, new[] { "tap 8", "pick 1 0", "tap 5" }));
+            var output = tablet.Run(Tablet.Script(AnnWithOneTest, new[] { "tap 8", "pick 1 0", "tap 5" }));
             var file = Path.Combine(tablet.DataFolder, "csv-files", "jumpmat-export.csv");
             Assert.Contains($"share: Export complete | Data export complete ({DateTime.Now:dd/MM/yyyy}) | {file}\n", output);
             Assert.Contains("Athletes: Ann\n", Tablet.LastScreen(output));
@@ -74,7 +63,7 @@ namespace JumpMatTablet.Tests
         public void AdminShowsCountsKeepsTheAdminAndDeletesAllAthleteData()
         {
             using var tablet = new Tablet();
-            var output = tablet.Run(Script(AnnWithOneTest, new[] { "tap 10", "pick 1 0", "tap 4", "ok" }));
+            var output = tablet.Run(Tablet.Script(AnnWithOneTest, new[] { "tap 10", "pick 1 0", "tap 4", "ok" }));
             Assert.Contains("Users: 1 of 1\nTests: 1\nJumps: 5\n", output);
             Assert.Contains("Device Name: JM_1234\nVersion: Single\n", output);
             // The admin selected: Data is offered, Delete is not.
@@ -91,7 +80,7 @@ namespace JumpMatTablet.Tests
         public void SettingsStoreUnitsAndTheDropJumpHeightInMillimetres()
         {
             using var tablet = new Tablet();
-            var output = tablet.Run(Script(Tablet.AdminSignedUpAndPaired, Tablet.LogInAnn,
+            var output = tablet.Run(Tablet.Script(Tablet.AdminSignedUpAndPaired, Tablet.LogInAnn,
                 new[] { "tap 10", "tap 6", "pick 1 1", "pick 2 1", "type 3 40", "pick 1 3", "tap 4" }));
             Assert.Contains("[3] entry \"(optional)\" = \"30\"\ncm\n", output);
             Assert.Contains("Version:\n" + typeof(Terminal.Program).Assembly.GetName().Version + "\n", output);
@@ -100,16 +89,16 @@ namespace JumpMatTablet.Tests
             Assert.Contains("[2] picker \"Choose Mass Metric\" = \"Pounds\"", shown);
             Assert.Contains("[3] entry \"(optional)\" = \"15.74804\"\nin\n", shown);
 
-            Assert.Equal("4", Setting(tablet, "SelectedHeightMetricValue"));
-            Assert.Equal("2", Setting(tablet, "SelectedWeightMetricValue"));
-            Assert.Equal("400", Setting(tablet, "DropJumpHeight"));
+            Assert.Equal("4", tablet.Setting("SelectedHeightMetricValue"));
+            Assert.Equal("2", tablet.Setting("SelectedWeightMetricValue"));
+            Assert.Equal("400", tablet.Setting("DropJumpHeight"));
         }
 
         [Fact]
         public void HardwareShowsTheMatAndWritesTheLedSwitchesToIt()
         {
             using var tablet = new Tablet();
-            var output = tablet.Run(Script(Tablet.AdminSignedUpAndPaired, Tablet.LogInAnn,
+            var output = tablet.Run(Tablet.Script(Tablet.AdminSignedUpAndPaired, Tablet.LogInAnn,
                 new[] { "tap 10", "tap 7", "mat on 1000 0", "toggle 1", "toggle 3", "toggle 1", "tap 4" }));
             var hardware = output.Substring(output.IndexOf("> tap 7\n", StringComparison.Ordinal));
             Assert.Contains("Bluetooth Status:\nJumpMat is connected\nDevice Name:\nJM_1234\nInput:\nNo Input\n", hardware);
@@ -125,7 +114,7 @@ namespace JumpMatTablet.Tests
             using var tablet = new Tablet();
             // The stored test is right leg, squat.
             var test = Tablet.OneJumpOnlyTest.Take(2).Concat(new[] { "pick 1 1", "pick 2 1" }).Concat(Tablet.OneJumpOnlyTest.Skip(2)).ToArray();
-            var output = tablet.Run(Script(Tablet.AdminSignedUpAndPaired, Tablet.LogInAnn, test, new[]
+            var output = tablet.Run(Tablet.Script(Tablet.AdminSignedUpAndPaired, Tablet.LogInAnn, test, new[]
             {
                 "tap 8", "pick 1 0",
                 "pick 4 2", "pick 4 1",                 // rebound, jump only

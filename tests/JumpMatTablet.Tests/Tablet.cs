@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using JumpMatTablet.Database.Models;
 using SQLite;
 
 namespace JumpMatTablet.Tests
@@ -35,6 +37,11 @@ namespace JumpMatTablet.Tests
             "mat off 2650 250", "mat on 3100 450", "mat off 3350 250", "mat on 3800 450", "mat off 4050 250", "mat on 4500 450", "tap 4"
         };
 
+        public static string[] Script(params IEnumerable<string>[] parts)
+        {
+            return parts.SelectMany(p => p).ToArray();
+        }
+
         public string DataFolder { get; } = Directory.CreateTempSubdirectory("jumpmat").FullName;
 
         public string Run(params string[] commands)
@@ -66,6 +73,13 @@ namespace JumpMatTablet.Tests
         public SQLiteConnection Database()
         {
             return new SQLiteConnection(Path.Combine(DataFolder, "JumpMatTablet.db3"));
+        }
+
+        /// <summary>A name/value pair the app stored.</summary>
+        public string Setting(string name)
+        {
+            using var db = Database();
+            return db.Table<NameValuePair>().Where(p => p.Name == name).First().Value;
         }
 
         public void Dispose()
