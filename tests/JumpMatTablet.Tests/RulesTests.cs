@@ -84,7 +84,7 @@ namespace JumpMatTablet.Tests
             Assert.Equal(jump.HeightJumped / 0.2, jump.ReactiveStrengthIndex, 9);
             Assert.Equal(Math.Sqrt(2 * 9.81 * jump.HeightJumped), jump.TakeOffVelocity, 9);
             Assert.Equal(jump.TakeOffVelocity * 70.0, jump.Power, 9);
-            Assert.Equal(70.0 * jump.HeightJumped, jump.Energy, 9);
+            Assert.Equal(70.0 * 9.81 * jump.HeightJumped, jump.Energy, 9);
 
             // No contact time: no RSI.
             Assert.Equal(0.0, new JumpData(70.0, 500, 0).ReactiveStrengthIndex);

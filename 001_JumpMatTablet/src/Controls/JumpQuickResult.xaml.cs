@@ -240,8 +240,7 @@ namespace JumpMatTablet.Controls
                         if ((active_filter_bits & 0x40) > 0)
                         {
                             jump_container.Children.Add(QuickResultLabel(AppResources.JumpQuickResultPowerLabel, data_label));
-                            // The Power column shows EnergyWithUnits.
-                            jump_container.Children.Add(QuickResultLabel(jump.EnergyWithUnits, data_label));
+                            jump_container.Children.Add(QuickResultLabel(jump.PowerWithUnits, data_label));
                         }
 
                         // Energy

@@ -177,8 +177,8 @@ namespace JumpMatTablet.Models
         {
             get
             {
-                // Weight times height, with no factor for g.
-                var energy = Weight * HeightJumped;
+                // Weight times g times height.
+                var energy = Weight * GRAVITY * HeightJumped;
 
                 return energy;
             }
