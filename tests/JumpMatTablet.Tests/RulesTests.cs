@@ -101,6 +101,9 @@ namespace JumpMatTablet.Tests
             Assert.Equal("30.66", formatted.HeightJumped);
             Assert.Equal(70.0, formatted.GetWeight, 9);
             Assert.Equal("1.53", formatted.ReactiveStrengthIndex);
+            // Without a weight metric the stored grams show as kilograms.
+            Assert.Equal("70.00kg", new FormattedJumpData(new JumpData(70000.0, 500, 200), centimetres, null).Weight);
+            Assert.Equal("70.00kg", new FormattedTest(new JumpMatTablet.Database.Models.Test { Type = 1, Weight = 70000.0 }, centimetres, null).Weight);
         }
 
         [Fact]

@@ -127,18 +127,13 @@ namespace JumpMatTablet.Controls
 
                 var row_counter = 0;
 
-                // The existing rows are reused only when there are no more of them than jumps. If
-                // the list has shrunk, every row is cleared and rebuilt. Rows already shown are
-                // never refreshed, so only jumps past the existing count get new rows.
-                if (jump_container_items > jump_count)
-                {
-                    stkQuickResultContainer.Children.Clear();
-                    jump_container_items = 0;
-                }
+                // Every row is cleared and rebuilt, so rows already shown follow a new collection
+                // or filter.
+                stkQuickResultContainer.Children.Clear();
+                jump_container_items = 0;
 
                 foreach (var jump in SelectedJumps)
                 {
-                    // Jumps that already have a row are skipped, and only the new tail is built.
                     if (row_counter >= jump_container_items)
                     {
                         var even_background_colour = Color.Transparent;

@@ -37,8 +37,8 @@ namespace JumpMatTablet.Controls
             PinInput ctrl;
             if ((ctrl = bindable as PinInput) != null)
             {
-                // Throws when the binding sets null, because ToString is called on newValue.
-                ctrl.Pin = newValue.ToString();
+                // A null from the binding reads as an empty PIN.
+                ctrl.Pin = newValue?.ToString() ?? string.Empty;
                 ctrl.UpdateSegmentsFromPin();
             }
         }

@@ -68,8 +68,8 @@ namespace JumpMatTablet.Models
         {
             get
             {
-                // With no weight metric the stored value is returned unconverted and is still
-                // labelled "kg" by Weight.
+                // With no weight metric the stored grams are returned in kilograms, as Weight
+                // labels them.
                 double converted = 0.0;
                 if (m_weightMetric != null)
                 {
@@ -77,7 +77,7 @@ namespace JumpMatTablet.Models
                 }
                 else
                 {
-                    converted = m_data.Weight;
+                    converted = m_data.Weight / 1000.0;
                 }
                 return converted;
             }

@@ -181,13 +181,12 @@ namespace JumpMatTablet.Models
                 string weight = string.Empty;
                 if (m_weightMetric != null)
                 {
-                    // Weight is treated as grams when a metric exists; without one it is printed
-                    // as-is and labelled "kg".
+                    // Weight is stored in grams; without a metric it is shown in kilograms.
                     weight = string.Format("{0:F2}{1}", m_weightMetric.ConvertFromGrams(m_data.Weight), m_weightMetric.Symbol);
                 }
                 else
                 {
-                    weight = string.Format("{0:F2}kg", m_data.Weight);
+                    weight = string.Format("{0:F2}kg", m_data.Weight / 1000.0);
                 }
                 return weight;
             }
@@ -200,7 +199,7 @@ namespace JumpMatTablet.Models
         {
             get
             {
-                return string.Format("{0:F2}", m_weightMetric != null ? m_weightMetric.ConvertFromGrams(m_data.Weight) : m_data.Weight);
+                return string.Format("{0:F2}", m_weightMetric != null ? m_weightMetric.ConvertFromGrams(m_data.Weight) : m_data.Weight / 1000.0);
             }
         }
 

@@ -321,6 +321,9 @@ namespace JumpMatTablet.ViewModels
             RaisePropertyChanged("HasSelectedTestHeight");
             RaisePropertyChanged("SelectedTestHeight");
             RaisePropertyChanged("SelectedTestWeight");
+            RaisePropertyChanged("HasSelectedTestAttributes");
+            RaisePropertyChanged("SelectedJumpAttributeLeg");
+            RaisePropertyChanged("SelectedJumpAttributeMovement");
 
             ((Command)DeleteTestCommand).ChangeCanExecute();
         }

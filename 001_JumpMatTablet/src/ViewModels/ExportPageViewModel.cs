@@ -649,7 +649,7 @@ namespace JumpMatTablet.ViewModels
 
         public bool CanUserSelected(object obj)
         {
-            return (!base.CommandLock && (IsSignedInUserAdmin == false));
+            return (!base.CommandLock && IsSignedInUserAdmin);
         }
 
         public void UserSelected(object obj)

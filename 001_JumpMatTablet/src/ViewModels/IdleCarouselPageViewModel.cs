@@ -24,14 +24,13 @@ namespace JumpMatTablet.ViewModels
         public IdleCarouselPageViewModel(Navigation.INavigationService navigationService, Prism.Services.IPageDialogService dialog_service, Database.Services.IDatabaseService database_service, DependencyServices.IDeviceInfoService device_info_service, Bluetooth.Services.IBluetoothService bluetooth_service, Session.Services.ISessionService session_service)
             : base(navigationService, dialog_service, database_service, device_info_service, bluetooth_service, session_service)
         {
-            this.TapCommand = new Xamarin.Forms.Command(() =>
+            this.TapCommand = new Xamarin.Forms.Command(async () =>
             {
                 if (!this.CommandLock)
                 {
                     this.CommandLock = true;
-                    this.NavigateUserTypeSelectionPage();
-                    // The method is async void and is not awaited, so the lock is released before
-                    // navigation finishes and exceptions from it are not observed here.
+                    // The lock is released once navigation has finished.
+                    await this.NavigateUserTypeSelectionPage();
                     this.CommandLock = false;
                 }
             });
@@ -48,7 +47,7 @@ namespace JumpMatTablet.ViewModels
         /// <summary>
         /// Navigates for the user type selection page.
         /// </summary>
-        public async void NavigateUserTypeSelectionPage()
+        public async System.Threading.Tasks.Task NavigateUserTypeSelectionPage()
         {
             await this.NavigateClearStack("UserTypeSelectionPage");
         }

@@ -191,6 +191,7 @@ namespace JumpMatTablet.ViewModels
                 if (0 != string.Compare(PairedDeviceName, DeviceName, StringComparison.OrdinalIgnoreCase))
                 {
                     await DisplayModelDialogOk(AppResources.PairPagePairErrorDialogTitle, AppResources.PairPagePairDeviceNameErrorDialogBody);
+                    return;
                 }
 
                 // Next step is to verify the hardware, which will set the JumpMat hardware type.

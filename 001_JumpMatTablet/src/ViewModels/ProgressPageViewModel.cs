@@ -116,14 +116,12 @@ namespace JumpMatTablet.ViewModels
 			get { return m_firstDate ?? DateTime.Now; }
 			set
 			{
-				// A value with zero ticks is ignored once a date is set, because FirstOrDefault
-				// below yields a zero-tick date when nothing matches. While no date is set, any
-				// value is accepted and stored, even an unmatched one, which then counts as a
-				// selected date.
+				// A value with zero ticks is ignored once a date is set. A value that matches none
+				// of the filtered dates leaves no date selected.
 				if (m_firstDate == null || (value.Ticks != 0 && m_firstDate.Value.Ticks != value.Ticks))
 				{
 					// ensure it is one of the filtered dates (in case user is using text input)
-					m_firstDate = DatesFiltered.FirstOrDefault(d => d.Ticks == value.Ticks);
+					m_firstDate = DatesFiltered.Cast<DateTime?>().FirstOrDefault(d => d.Value.Ticks == value.Ticks);
 
 					RaisePropertyChanged(PARAMETER_NAME_FIRST_DATE);
 					RaisePropertyChanged("PlotModel");
@@ -403,12 +401,12 @@ namespace JumpMatTablet.ViewModels
 			get { return m_secondDate ?? DateTime.Now; }
 			set
 			{
-				// Same rule as FirstDate: zero ticks are ignored once a date is set, and any value
-				// is accepted while none is set.
+				// Same rule as FirstDate: zero ticks are ignored once a date is set, and an
+				// unmatched value leaves no date selected.
 				if (m_secondDate == null || (value.Ticks != 0 && m_secondDate.Value.Ticks != value.Ticks))
 				{
 					// ensure it is one of the filtered dates (in case user is using text input)
-					m_secondDate = DatesFiltered.FirstOrDefault(d => d.Ticks == value.Ticks);
+					m_secondDate = DatesFiltered.Cast<DateTime?>().FirstOrDefault(d => d.Value.Ticks == value.Ticks);
 
 					RaisePropertyChanged(PARAMETER_NAME_SECOND_DATE);
 					RaisePropertyChanged("PlotModel");
@@ -804,7 +802,7 @@ namespace JumpMatTablet.ViewModels
 				{
 					// The dates are applied last, after all filtering, because each filter change
 					// clears them. If the date isn't in the filtered list, a zero-tick date is
-					// passed and, with nothing set yet, gets stored.
+					// passed and no date is selected.
 					FirstDate = DatesFiltered.FirstOrDefault(d => d.Ticks == firstDate.Value.Ticks);
 				}
 			}

@@ -889,12 +889,13 @@ namespace JumpMatTablet.ViewModels
 									if (twoPreviousEvent != null && twoPreviousEvent.Active &&
 										previousEvent != null && !previousEvent.Active)
 									{
-										// Flight time is the gap from leaving the mat (the active
-										// event two back) to landing (the inactive event just
-										// before). Readings over one second become 0, so a pause
-										// off the mat is kept as a jump with no flight rather than
-										// an inflated height. Example: timestamps 1000 and 1450
-										// give 450 ms; 1000 and 2300 give 1300, stored as 0.
+										// This is the contact time, from landing (the active event
+										// two back) to leaving the mat (the inactive event just
+										// before); the flight time is the landing's time difference.
+										// Readings over one second become 0, so a long stand on the
+										// mat is kept as a jump with no contact time. Example:
+										// timestamps 1000 and 1250 give 250 ms; 1000 and 2300 give
+										// 1300, stored as 0.
 										var flightTime = previousEvent.Timestamp - twoPreviousEvent.Timestamp;
 										flightTime = flightTime > TimeUtilities.SecondsToMilliseconds(1) ? 0 : flightTime;
 

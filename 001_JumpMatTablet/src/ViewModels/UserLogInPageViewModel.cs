@@ -157,6 +157,7 @@ namespace JumpMatTablet.ViewModels
             m_selectedAthlete = null;
             RaisePropertyChanged(nameof(AthleteList));
             RaisePropertyChanged(nameof(SelectedAthlete));
+            ((Command)LogInCommand).ChangeCanExecute();
         }
 
         /// <summary>

@@ -162,8 +162,8 @@ namespace JumpMatTablet.ViewModels
         /// <returns></returns>
         public bool CanSignUp()
         {
-            // A name of only spaces passes this check; trimming happens later in SignUp.
-            return !CommandLock && (string.IsNullOrEmpty(m_name) == false) && PinUtilities.IsValidPin(m_pin) && PinUtilities.IsValidPin(m_confirmPin);
+            // A name of only spaces fails this check; trimming happens later in SignUp.
+            return !CommandLock && (string.IsNullOrWhiteSpace(m_name) == false) && PinUtilities.IsValidPin(m_pin) && PinUtilities.IsValidPin(m_confirmPin);
         }
         /// <summary>
         /// sign up as a user
@@ -220,11 +220,16 @@ namespace JumpMatTablet.ViewModels
                                 // checking the new name and PIN.
                                 int athlete_id = 0;
                                 double athlete_weight = 0;
-                                // If the lookup or the admin flag fails, no dialog appears, yet
-                                // the flow still goes on to pairing.
+                                // If the lookup or the admin flag fails, the error dialog appears
+                                // and the flow stops before pairing.
                                 if (m_databaseService.VerifyAthlete(name, m_pin, ref athlete_id, ref athlete_weight) && m_databaseService.SetAdminAccount(athlete_id) && HasDialogService)
                                 {
                                     await DisplayModelDialogOk(Resx.AppResources.UserSignUpPageAdminCreatedDialogTitle, string.Format(Resx.AppResources.UserSignUpPageAdminCreatedDialogBody, name));
+                                }
+                                else
+                                {
+                                    await DisplayModelDialogOk(Resx.AppResources.UserSignUpPageErrorDialogTitle, Resx.AppResources.UserSignUpPageErrorDialogBody);
+                                    return;
                                 }
                                 var parameters = new NavigationParameters();
                                 // This parameter is passed on so the pair page knows it is part of

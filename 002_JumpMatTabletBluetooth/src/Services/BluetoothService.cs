@@ -47,6 +47,8 @@ namespace JumpMatTablet.Bluetooth.Services
 
         private ICharacteristic m_inputCharacteristic;
 
+        private bool m_connecting;
+
         #endregion
 
         #region Public constructors
@@ -111,16 +113,15 @@ namespace JumpMatTablet.Bluetooth.Services
             if (null != e)
             {
                 var device = e.Device;
-                // The match ignores case here, but JumpMatDevice matches the prefix with ordinal
-                // case-sensitive comparison, so a lowercase "jm_" device can connect without ever
-                // counting as connected.
+                // The match ignores case here and in JumpMatDevice.
                 if (null != device && !String.IsNullOrEmpty(device.Name) && device.Name.StartsWith(JUMP_MAT_DEVICE_NAME_PREFIX, StringComparison.OrdinalIgnoreCase))
                 {
                     Device.BeginInvokeOnMainThread(async () => {
                         // Checked on the main thread because several discovery callbacks can queue
-                        // up before the first connection finishes.
-                        if (BLUETOOTH_STATE.JUMPMAT_CONNECTED != CurrentState)
+                        // up before the first connection finishes; a connection under way counts too.
+                        if (!m_connecting && BLUETOOTH_STATE.JUMPMAT_CONNECTED != CurrentState)
                         {
+                            m_connecting = true;
                             try
                             {
                                 await m_bluetoothLE.Adapter.StopScanningForDevicesAsync();
@@ -129,7 +130,10 @@ namespace JumpMatTablet.Bluetooth.Services
                             catch
                             {
                                 MessagingCenter.Send((PrismApplication)Application.Current, BLUETOOTH_CONNECTION_MESSAGING_CENTER_EVENT_MESSAGE, BLUETOOTH_STATE.EXCEPTION_DEVICE_DISCOVERED);
+                                // Scanning has stopped, so another attempt is scheduled.
+                                ScheduleConnectionAttempt();
                             }
+                            m_connecting = false;
                         }
                     });
                 }
@@ -141,9 +145,10 @@ namespace JumpMatTablet.Bluetooth.Services
             var characteristic = e.Characteristic;
             if (null != characteristic)
             {
-                // The value is decoded on the main thread, after the notification, so it reflects
-                // the characteristic's value at the time the decode runs.
-                Device.BeginInvokeOnMainThread(() => { SetInput(new InputMessage(characteristic.Value)); });
+                // The value is decoded when the notification arrives, so each one keeps its own
+                // value until the main thread publishes it.
+                var input = new InputMessage(characteristic.Value);
+                Device.BeginInvokeOnMainThread(() => { SetInput(input); });
             }
         }
 
@@ -160,7 +165,7 @@ namespace JumpMatTablet.Bluetooth.Services
             get
             {
                 // Also assumes every connected device has a non-null name.
-                return m_bluetoothLE.Adapter.ConnectedDevices.FirstOrDefault(d => d.Name.ToString().StartsWith(JUMP_MAT_DEVICE_NAME_PREFIX, StringComparison.Ordinal));
+                return m_bluetoothLE.Adapter.ConnectedDevices.FirstOrDefault(d => d.Name.ToString().StartsWith(JUMP_MAT_DEVICE_NAME_PREFIX, StringComparison.OrdinalIgnoreCase));
             }
         }
 
@@ -264,7 +269,9 @@ namespace JumpMatTablet.Bluetooth.Services
         private void ScheduleConnectionAttempt()
         {
             Device.StartTimer(new System.TimeSpan(0, 0, SCHEDULE_CONNECTION_DELAY), () => {
-                Device.BeginInvokeOnMainThread(async () => { await ScanForJumpMat(); });
+                // A scan that could not start (Bluetooth off, or an error) ends in no scan timeout,
+                // so the next attempt is scheduled here.
+                Device.BeginInvokeOnMainThread(async () => { if (!await ScanForJumpMat()) { ScheduleConnectionAttempt(); } });
 
                 // Returning false makes the timer fire only once; every retry schedules its own
                 // timer.
