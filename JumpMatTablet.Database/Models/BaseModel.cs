@@ -12,7 +12,7 @@ namespace JumpMatTablet.Database.Models
 
         public BaseModel()
         {
-            Id = 0;
+            Id = INVALID_ID;
         }
 
         [PrimaryKey, AutoIncrement]
@@ -20,7 +20,7 @@ namespace JumpMatTablet.Database.Models
 
         public bool IsValid
         {
-            get { return Id > 0; }
+            get { return Id > INVALID_ID; }
         }
     }
 }

@@ -12,7 +12,7 @@ namespace JumpMatTablet.Database.Models
 
         public NameValuePair()
         {
-            Id = 0;
+            Id = INVALID_ID;
             Name = string.Empty;
             Value = string.Empty;
         }
@@ -27,7 +27,7 @@ namespace JumpMatTablet.Database.Models
 
         public bool isValid
         {
-            get { return Id > 0; }
+            get { return Id > INVALID_ID; }
         }
     }
 }

@@ -1,3 +1,4 @@
+using JumpMatTablet.Models;
 using JumpMatTablet.Resx;
 using JumpMatTablet.Utilities;
 using JumpMatTablet.ViewModels;
@@ -163,19 +164,19 @@ namespace JumpMatTablet.Controls
                     // the empty strings below.
                     switch (bindableJumpType)
                     {
-                        case 1: // Jump Only Mode
+                        case JumpTypeList.JUMP_ONLY_ENUM_VALUE:
                             title = AppResources.JumpOnlyModeTitle;
                             description = AppResources.JumpOnlyModeDescription; 
                             break;
-                        case 2: // Rebound Mode
+                        case JumpTypeList.REBOUND_JUMP_ENUM_VALUE:
                             title = AppResources.ReboundModeTitle;
                             description = AppResources.ReboundModeDescription;
                             break;
-                        case 3: // Repeat Jump Mode
+                        case JumpTypeList.REPEAT_JUMP_ENUM_VALUE:
                             title = AppResources.RepeatModeTitle;
                             description = AppResources.RepeatModeDescription;
                             break;
-                        case 4: // Drop Jump Mode
+                        case JumpTypeList.DROP_JUMP_ENUM_VALUE:
                             title = AppResources.DropModeTitle;
                             description = AppResources.DropModeDescription;
                             break;

@@ -188,21 +188,21 @@ namespace JumpMatTablet.Controls
                         }
 
                         // Weight
-                        if ((active_filter_bits & 0x01) > 0)
+                        if ((active_filter_bits & FormattedJumpData.BITFIELD_WEIGHT) > 0)
                         {
                             jump_container.Children.Add(QuickResultLabel(AppResources.JumpQuickResultWeightLabel, data_label));
                             jump_container.Children.Add(QuickResultLabel(jump.Weight, data_label));
                         }
 
                         // Flight Time
-                        if ((active_filter_bits & 0x02) > 0)
+                        if ((active_filter_bits & FormattedJumpData.BITFIELD_FLIGHT_TIME) > 0)
                         {
                             jump_container.Children.Add(QuickResultLabel(AppResources.JumpQuickResultFlightTimeLabel, data_label));
                             jump_container.Children.Add(QuickResultLabel(jump.FlightTimeWithUnits, data_label));
                         }
 
                         // Contact Time
-                        if ((active_filter_bits & 0x04) > 0)
+                        if ((active_filter_bits & FormattedJumpData.BITFIELD_CONTACT_TIME) > 0)
                         {
                             jump_container.Children.Add(QuickResultLabel(AppResources.JumpQuickResultContactTimeLabel, data_label));
                             // Contact time is blank when the jump has none, so the column keeps
@@ -211,35 +211,35 @@ namespace JumpMatTablet.Controls
                         }
 
                         // Height Jumped
-                        if ((active_filter_bits & 0x08) > 0)
+                        if ((active_filter_bits & FormattedJumpData.BITFIELD_HEIGHT) > 0)
                         {
                             jump_container.Children.Add(QuickResultLabel(AppResources.JumpQuickResultHeightLabel, data_label));
                             jump_container.Children.Add(QuickResultLabel(jump.HeightJumpedWithUnits, data_label));
                         }
 
                         // RSI
-                        if ((active_filter_bits & 0x10) > 0)
+                        if ((active_filter_bits & FormattedJumpData.BITFIELD_RSI) > 0)
                         {
                             jump_container.Children.Add(QuickResultLabel(AppResources.JumpQuickResultRSILabel, data_label));
                             jump_container.Children.Add(QuickResultLabel(jump.HasReactiveStrengthIndex ? jump.ReactiveStrengthIndex : string.Empty, data_label));
                         }
 
                         // Velocity
-                        if ((active_filter_bits & 0x20) > 0)
+                        if ((active_filter_bits & FormattedJumpData.BITFIELD_VELOCITY) > 0)
                         {
                             jump_container.Children.Add(QuickResultLabel(AppResources.JumpQuickResultVelocityLabel, data_label));
                             jump_container.Children.Add(QuickResultLabel(jump.TakeOffVelocityWithUnits, data_label));
                         }
 
                         // Power
-                        if ((active_filter_bits & 0x40) > 0)
+                        if ((active_filter_bits & FormattedJumpData.BITFIELD_POWER) > 0)
                         {
                             jump_container.Children.Add(QuickResultLabel(AppResources.JumpQuickResultPowerLabel, data_label));
                             jump_container.Children.Add(QuickResultLabel(jump.PowerWithUnits, data_label));
                         }
 
                         // Energy
-                        if ((active_filter_bits & 0x80) > 0)
+                        if ((active_filter_bits & FormattedJumpData.BITFIELD_ENERGY) > 0)
                         {
                             jump_container.Children.Add(QuickResultLabel(AppResources.JumpQuickResultEnergyLabel, data_label));
                             jump_container.Children.Add(QuickResultLabel(jump.EnergyWithUnits, data_label));

@@ -43,11 +43,11 @@ namespace JumpMatTablet.Models
                 {
                     // Bit 1 (right) is tested before bit 2 (left), so if both bits are set the leg
                     // reads as right; if neither is set it reads as both.
-                    if ((this.Data.Attributes & 1) == 1)
+                    if ((this.Data.Attributes & JumpTypeList.JUMP_ATTRIBUTE_RIGHT_LEG_ONLY) == JumpTypeList.JUMP_ATTRIBUTE_RIGHT_LEG_ONLY)
                     {
                         attr = Resx.AppResources.FormattedJumpAttributeLegSingleRight;
                     }
-                    else if ((this.Data.Attributes & 2) == 2)
+                    else if ((this.Data.Attributes & JumpTypeList.JUMP_ATTRIBUTE_LEFT_LEG_ONLY) == JumpTypeList.JUMP_ATTRIBUTE_LEFT_LEG_ONLY)
                     {
                         attr = Resx.AppResources.FormattedJumpAttributeLegSingleLeft;
                     }
@@ -72,7 +72,7 @@ namespace JumpMatTablet.Models
                 {
                     // Bit 4 set means a non-counter-movement jump; when it is clear, a counter
                     // movement is assumed.
-                    if ((this.Data.Attributes & 4) == 4)
+                    if ((this.Data.Attributes & JumpTypeList.JUMP_ATTRIBUTE_NON_COUNTER_MOVEMENT) == JumpTypeList.JUMP_ATTRIBUTE_NON_COUNTER_MOVEMENT)
                     {
                         attr = Resx.AppResources.FormattedJumpAttributeNonCounterMovement;
                     }

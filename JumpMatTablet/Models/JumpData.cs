@@ -156,7 +156,7 @@ namespace JumpMatTablet.Models
             get
             {
                 // v = sqrt(2gh). For example, 0.307 m gives about 2.45 m/s.
-                var velocity = Math.Sqrt(2 * 9.81 * HeightJumped);
+                var velocity = Math.Sqrt(2 * GRAVITY * HeightJumped);
 
                 return velocity;
             }

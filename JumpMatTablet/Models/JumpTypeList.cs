@@ -27,12 +27,10 @@ namespace JumpMatTablet.Models
         {
             m_jumpTypes = new List<JumpType>();
 
-            // DataBitfield values: 10 = flight + height, 4 = contact only, 30 = flight + contact +
-            // height + RSI, 20 = contact + RSI.
-            m_jumpTypes.Add(new JumpType(AppResources.JumpTypeJumpOnlyName, JUMP_ONLY_ENUM_VALUE, 10u));
-            m_jumpTypes.Add(new JumpType(AppResources.JumpTypeReboundJumpName, REBOUND_JUMP_ENUM_VALUE, 4u));
-            m_jumpTypes.Add(new JumpType(AppResources.JumpTypeRepeatjumpName, REPEAT_JUMP_ENUM_VALUE, 30u));
-            m_jumpTypes.Add(new JumpType(AppResources.JumpTypeDropJumpName, DROP_JUMP_ENUM_VALUE, 20u));
+            m_jumpTypes.Add(new JumpType(AppResources.JumpTypeJumpOnlyName, JUMP_ONLY_ENUM_VALUE, FormattedJumpData.BITFIELD_FLIGHT_TIME | FormattedJumpData.BITFIELD_HEIGHT));
+            m_jumpTypes.Add(new JumpType(AppResources.JumpTypeReboundJumpName, REBOUND_JUMP_ENUM_VALUE, FormattedJumpData.BITFIELD_CONTACT_TIME));
+            m_jumpTypes.Add(new JumpType(AppResources.JumpTypeRepeatjumpName, REPEAT_JUMP_ENUM_VALUE, FormattedJumpData.BITFIELD_FLIGHT_TIME | FormattedJumpData.BITFIELD_CONTACT_TIME | FormattedJumpData.BITFIELD_HEIGHT | FormattedJumpData.BITFIELD_RSI));
+            m_jumpTypes.Add(new JumpType(AppResources.JumpTypeDropJumpName, DROP_JUMP_ENUM_VALUE, FormattedJumpData.BITFIELD_CONTACT_TIME | FormattedJumpData.BITFIELD_RSI));
         }
 
         public IEnumerable<JumpType> Types

@@ -102,7 +102,7 @@ namespace JumpMatTablet.ViewModels
         public Boolean HasSelectedTestAttributes
         {
             // Attributes for leg and movement apply only to tests of type 1.
-            get { return HasSelectedTest && (SelectedTest.Data.Type == 1); }
+            get { return HasSelectedTest && (SelectedTest.Data.Type == JumpTypeList.JUMP_ONLY_ENUM_VALUE); }
         }
 
         /// <summary>

@@ -282,7 +282,7 @@ namespace JumpMatTablet.ViewModels
             {
                 // Leg and movement attributes apply only to jump type 1. The same rule is used for
                 // the leg filter below and for the CSV columns.
-                return (m_selectedJumpType != null) && (m_selectedJumpType.EnumValue == 1);
+                return (m_selectedJumpType != null) && (m_selectedJumpType.EnumValue == Models.JumpTypeList.JUMP_ONLY_ENUM_VALUE);
             }
         }
 
@@ -290,7 +290,7 @@ namespace JumpMatTablet.ViewModels
         {
             get
             {
-                return (m_selectedJumpType != null) && (m_selectedJumpType.EnumValue == 1);
+                return (m_selectedJumpType != null) && (m_selectedJumpType.EnumValue == Models.JumpTypeList.JUMP_ONLY_ENUM_VALUE);
             }
         }
 
@@ -533,8 +533,8 @@ namespace JumpMatTablet.ViewModels
                                                                  athlete.Name.Replace("\"", "\"\""),
                                                                  formattedTest.WeightWithoutUnits,
                                                                  formattedTest.Type,
-                                                                 (test.Type == 1) ? formattedTest.AttributeLeg : string.Empty,
-                                                                 (test.Type == 1) ? formattedTest.AttributeMovement : string.Empty);
+                                                                 (test.Type == Models.JumpTypeList.JUMP_ONLY_ENUM_VALUE) ? formattedTest.AttributeLeg : string.Empty,
+                                                                 (test.Type == Models.JumpTypeList.JUMP_ONLY_ENUM_VALUE) ? formattedTest.AttributeMovement : string.Empty);
 
                         IEnumerable<Database.Models.Jump> jumps = m_selectedJumps.Where(j => j.TestId == test.Id);
 
@@ -759,11 +759,11 @@ namespace JumpMatTablet.ViewModels
                 }
                 else if (string.Compare(m_selectedJumpAttributeLeg, AppResources.TestPageJumpAttributeLegSingleRightPickerOption, StringComparison.Ordinal) == 0)
                 {
-                    attributesJumpType = 1;
+                    attributesJumpType = Models.JumpTypeList.JUMP_ATTRIBUTE_RIGHT_LEG_ONLY;
                 }
                 else if (string.Compare(m_selectedJumpAttributeLeg, AppResources.TestPageJumpAttributeLegSingleLeftPickerOption, StringComparison.Ordinal) == 0)
                 {
-                    attributesJumpType = 2;
+                    attributesJumpType = Models.JumpTypeList.JUMP_ATTRIBUTE_LEFT_LEG_ONLY;
                 }
             }
 
@@ -783,7 +783,7 @@ namespace JumpMatTablet.ViewModels
                 }
                 else if (string.Compare(m_selectedJumpAttributeMovement, AppResources.TestPageJumpAttributeNonCounterMovementPickerOption, StringComparison.Ordinal) == 0)
                 {
-                    attributesMovement = 4;
+                    attributesMovement = Models.JumpTypeList.JUMP_ATTRIBUTE_NON_COUNTER_MOVEMENT;
                 }
             }
 
@@ -803,11 +803,11 @@ namespace JumpMatTablet.ViewModels
                             {
 
                                 // LEG FILTER
-                                if ((attributeJumpTypeFilter == false) || ((attributesJumpType == 0) && ((t.Attributes & 3) == 0)) || ((attributesJumpType > 0) && ((t.Attributes & attributesJumpType) == attributesJumpType)))
+                                if ((attributeJumpTypeFilter == false) || ((attributesJumpType == 0) && ((t.Attributes & (Models.JumpTypeList.JUMP_ATTRIBUTE_RIGHT_LEG_ONLY | Models.JumpTypeList.JUMP_ATTRIBUTE_LEFT_LEG_ONLY)) == 0)) || ((attributesJumpType > 0) && ((t.Attributes & attributesJumpType) == attributesJumpType)))
                                 {
 
                                     // MOVEMENT FILTER
-                                    if ((attributeMovementFilter == false) || ((attributesMovement == 0) && ((t.Attributes & 4) == 0)) || ((attributesMovement > 0) && ((t.Attributes & attributesMovement) == attributesMovement)))
+                                    if ((attributeMovementFilter == false) || ((attributesMovement == 0) && ((t.Attributes & Models.JumpTypeList.JUMP_ATTRIBUTE_NON_COUNTER_MOVEMENT) == 0)) || ((attributesMovement > 0) && ((t.Attributes & attributesMovement) == attributesMovement)))
                                     {
                                         return ((attributeMovementFilter == false) || ((t.Attributes & attributesMovement) == attributesMovement));
                                     }
