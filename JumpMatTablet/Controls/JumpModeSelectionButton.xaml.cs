@@ -82,12 +82,7 @@ namespace JumpMatTablet.Controls
             JumpModeSelectionButton ctrl;
             if ((ctrl = bindable as JumpModeSelectionButton) != null)
             {
-                Color bindableColour;
-                // Falls back to the default Color when the value is of another type, but the check
-                // below means the fallback is never applied.
-                bindableColour = newValue is Color ? (Color)newValue : default(Color);
-
-                if (newValue is Color)
+                if (newValue is Color bindableColour)
                 {
                     // Only the grid background changes; the label colours are set elsewhere.
                     ctrl.Grid.BackgroundColor = bindableColour;
@@ -100,9 +95,7 @@ namespace JumpMatTablet.Controls
             JumpModeSelectionButton ctrl;
             if ((ctrl = bindable as JumpModeSelectionButton) != null)
             {
-                LayoutOptions bindableAlign;
-                bindableAlign = newValue is LayoutOptions ? (LayoutOptions)newValue : default(LayoutOptions);
-                if (newValue is LayoutOptions)
+                if (newValue is LayoutOptions bindableAlign)
                 {
                     // Both the layout options and the text alignment are set, so wrapped text
                     // lines up the same way as the label itself.
@@ -153,10 +146,7 @@ namespace JumpMatTablet.Controls
             JumpModeSelectionButton ctrl;
             if ((ctrl = bindable as JumpModeSelectionButton) != null)
             {
-                int bindableJumpType;
-                bindableJumpType = newValue is int ? (int)newValue : default(int);
-
-                if (newValue is int)
+                if (newValue is int bindableJumpType)
                 {
                     var title = string.Empty;
                     var description = string.Empty;

@@ -48,8 +48,7 @@ namespace JumpMatTablet.Models
         /// <returns>Corresponding jump mat type or the first one in the list if the enum value is invalid.</returns>
         public JumpMatType GetJumpMatTypeByValue(int value)
         {
-            JumpMatType type = null;
-            type = System.Linq.Enumerable.FirstOrDefault(m_jumpMatTypes, w => w.EnumValue == value);
+            JumpMatType type = System.Linq.Enumerable.FirstOrDefault(m_jumpMatTypes, w => w.EnumValue == value);
             // Unknown values fall back to the first entry (Single, the most restrictive limit);
             // First cannot throw because the list is never empty.
             if (type == null) type = System.Linq.Enumerable.First(m_jumpMatTypes);

@@ -43,9 +43,8 @@ namespace JumpMatTablet.Models
         public JumpType GetJumpTypeByValue(int value)
         {
             // An unmatched value falls back to the first type, jump only.
-            var sniff_value = m_jumpTypes.FirstOrDefault(w => w.EnumValue == value);
-            var return_value = sniff_value ?? m_jumpTypes.First();
-            return return_value;
+            var type = m_jumpTypes.FirstOrDefault(w => w.EnumValue == value) ?? m_jumpTypes.First();
+            return type;
         }
     }
 }

@@ -594,9 +594,7 @@ namespace JumpMatTablet.ViewModels
 
             // The area is the on-screen rectangle the share sheet is anchored to. A non-Rectangle
             // argument makes Export do nothing.
-            Rectangle rectangle = area as Rectangle? ?? default(Rectangle);
-
-            if (area is Rectangle)
+            if (area is Rectangle rectangle)
             {
 
                 if (m_shareService == null)

@@ -652,11 +652,11 @@ namespace JumpMatTablet.ViewModels
 							{
 								// Each leg option maps to its own leg's attribute, as TestPage
 								// saves it; OnNavigatingTo maps it back the same way.
-								attributes += (int)Models.JumpTypeList.JUMP_ATTRIBUTE_RIGHT_LEG_ONLY;
+								attributes += Models.JumpTypeList.JUMP_ATTRIBUTE_RIGHT_LEG_ONLY;
 							}
 							else if (String.Compare(m_selectedJumpAttributeLeg, Resx.AppResources.TestPageJumpAttributeLegSingleLeftPickerOption, StringComparison.Ordinal) == 0)
 							{
-								attributes += (int)Models.JumpTypeList.JUMP_ATTRIBUTE_LEFT_LEG_ONLY;
+								attributes += Models.JumpTypeList.JUMP_ATTRIBUTE_LEFT_LEG_ONLY;
 							}
 						}
 					}
@@ -665,7 +665,7 @@ namespace JumpMatTablet.ViewModels
 					{
 						if (String.Compare(m_selectedJumpAttributeMovement, Resx.AppResources.TestPageJumpAttributeNonCounterMovementPickerOption, StringComparison.Ordinal) == 0)
 						{
-							attributes += (int)Models.JumpTypeList.JUMP_ATTRIBUTE_NON_COUNTER_MOVEMENT;
+							attributes += Models.JumpTypeList.JUMP_ATTRIBUTE_NON_COUNTER_MOVEMENT;
 						}
 					}
 
@@ -769,13 +769,13 @@ namespace JumpMatTablet.ViewModels
 				if (attributes != null)
 				{
 					// attributes
-					if ((attributes & (int)Models.JumpTypeList.JUMP_ATTRIBUTE_RIGHT_LEG_ONLY) == (int)Models.JumpTypeList.JUMP_ATTRIBUTE_RIGHT_LEG_ONLY)
+					if ((attributes & Models.JumpTypeList.JUMP_ATTRIBUTE_RIGHT_LEG_ONLY) == Models.JumpTypeList.JUMP_ATTRIBUTE_RIGHT_LEG_ONLY)
 					{
 						// Mirrors the mapping in TestsFiltered: a right-leg-only attribute
 						// selects the right-leg picker option.
 						SelectedVerticalJumpType = m_jumpAttributeLeg.Find(a => String.Compare(a, Resx.AppResources.TestPageJumpAttributeLegSingleRightPickerOption, StringComparison.Ordinal) == 0);
 					}
-					else if ((attributes & (int)Models.JumpTypeList.JUMP_ATTRIBUTE_LEFT_LEG_ONLY) == (int)Models.JumpTypeList.JUMP_ATTRIBUTE_LEFT_LEG_ONLY)
+					else if ((attributes & Models.JumpTypeList.JUMP_ATTRIBUTE_LEFT_LEG_ONLY) == Models.JumpTypeList.JUMP_ATTRIBUTE_LEFT_LEG_ONLY)
 					{
 						SelectedVerticalJumpType = m_jumpAttributeLeg.Find(a => String.Compare(a, Resx.AppResources.TestPageJumpAttributeLegSingleLeftPickerOption, StringComparison.Ordinal) == 0);
 					}
@@ -784,7 +784,7 @@ namespace JumpMatTablet.ViewModels
 						SelectedVerticalJumpType = m_jumpAttributeLeg.Find(a => String.Compare(a, Resx.AppResources.TestPageJumpAttributeLegBothPickerOption, StringComparison.Ordinal) == 0);
 					}
 
-					if ((attributes & (int)Models.JumpTypeList.JUMP_ATTRIBUTE_NON_COUNTER_MOVEMENT) == (int)Models.JumpTypeList.JUMP_ATTRIBUTE_NON_COUNTER_MOVEMENT)
+					if ((attributes & Models.JumpTypeList.JUMP_ATTRIBUTE_NON_COUNTER_MOVEMENT) == Models.JumpTypeList.JUMP_ATTRIBUTE_NON_COUNTER_MOVEMENT)
 					{
 						SelectedVerticalJumpMovement = m_jumpAttributeMovement.Find(a => String.Compare(a, Resx.AppResources.TestPageJumpAttributeNonCounterMovementPickerOption, StringComparison.Ordinal) == 0);
 					}

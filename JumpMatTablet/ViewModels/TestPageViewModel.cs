@@ -781,8 +781,7 @@ namespace JumpMatTablet.ViewModels
 			{
 				// Only a Color resource yields hex text. Any other type, or a missing key, returns
 				// empty.
-				var colour = value is Color ? (Color)value : new Color();
-				if (value is Color)
+				if (value is Color colour)
 				{
 					output = StringUtilities.GetHexString(colour);
 				}
