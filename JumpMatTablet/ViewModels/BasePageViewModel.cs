@@ -780,8 +780,8 @@ namespace JumpMatTablet.ViewModels
             {
                 // A new list is built on every read, so the metric always reflects the current
                 // setting.
-                Models.HeightMetricList altitude_units = new Models.HeightMetricList();
-                return altitude_units.GetHeightMetricByValue(this.Settings.SelectedHeightMetricValue);
+                Models.HeightMetricList height_units = new Models.HeightMetricList();
+                return height_units.GetHeightMetricByValue(this.Settings.SelectedHeightMetricValue);
             }
         }
 

@@ -711,13 +711,13 @@ namespace JumpMatTablet.ViewModels
                 if (HasDatabaseService)
                 {
                     string signedInUserName = string.Empty;
-                    double signedInUserReactiveStrengthIndexModified = 0;
+                    double signedInUserWeight = 0;
 
                     // A non-admin user sees only their own data. They are preselected and no
                     // athlete list is loaded.
-                    m_databaseService.ReadAthlete(SignedInUserDatabaseId, ref signedInUserName, ref signedInUserReactiveStrengthIndexModified);
+                    m_databaseService.ReadAthlete(SignedInUserDatabaseId, ref signedInUserName, ref signedInUserWeight);
 
-                    m_selectedAthletes.Add(new Athlete(SignedInUserDatabaseId, signedInUserName, signedInUserReactiveStrengthIndexModified));
+                    m_selectedAthletes.Add(new Athlete(SignedInUserDatabaseId, signedInUserName, signedInUserWeight));
                 }
             }
 

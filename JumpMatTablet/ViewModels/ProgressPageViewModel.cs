@@ -857,10 +857,10 @@ namespace JumpMatTablet.ViewModels
 			m_enableDone = false;
 			if (parameters.ContainsKey(PARAMETER_NAME_ENABLE_DONE_DISABLE_BACK))
 			{
-				var foo = parameters[PARAMETER_NAME_ENABLE_DONE_DISABLE_BACK] as bool?;
-				if (foo != null)
+				var enableDone = parameters[PARAMETER_NAME_ENABLE_DONE_DISABLE_BACK] as bool?;
+				if (enableDone != null)
 				{
-					m_enableDone = (bool)foo;
+					m_enableDone = (bool)enableDone;
 				}
 			}
 

@@ -884,7 +884,7 @@ namespace JumpMatTablet.ViewModels
 									var twoPreviousEvent = TwoPreviousEvent;
 									var previousEvent = PreviousEvent;
 
-									// Ensure that they are not default - then calculate the flight time
+									// Ensure that they are not default - then calculate the contact time
 									if (twoPreviousEvent != null && twoPreviousEvent.Active &&
 										previousEvent != null && !previousEvent.Active)
 									{
@@ -895,10 +895,10 @@ namespace JumpMatTablet.ViewModels
 										// mat is kept as a jump with no contact time. Example:
 										// timestamps 1000 and 1250 give 250 ms; 1000 and 2300 give
 										// 1300, stored as 0.
-										var flightTime = previousEvent.Timestamp - twoPreviousEvent.Timestamp;
-										flightTime = flightTime > TimeUtilities.SecondsToMilliseconds(1) ? 0 : flightTime;
+										var contactTime = previousEvent.Timestamp - twoPreviousEvent.Timestamp;
+										contactTime = contactTime > TimeUtilities.SecondsToMilliseconds(1) ? 0 : contactTime;
 
-										m_jumps.Add(new JumpData(SignedInUserWeight, (int)lastEvent.TimeDifference, (int)flightTime));
+										m_jumps.Add(new JumpData(SignedInUserWeight, (int)lastEvent.TimeDifference, (int)contactTime));
 
 										RaisePropertyChanged(nameof(CompletedJumps));
 
@@ -965,21 +965,21 @@ namespace JumpMatTablet.ViewModels
 									var twoPreviousEvent = TwoPreviousEvent;
 									var previousEvent = PreviousEvent;
 
-									// Ensure that they are not default - then calculate the flight time
+									// Ensure that they are not default - then calculate the contact time
 									if (twoPreviousEvent != null && twoPreviousEvent.Active &&
 										previousEvent != null && !previousEvent.Active)
 									{
-										var flightTime = previousEvent.Timestamp - twoPreviousEvent.Timestamp;
-										flightTime = flightTime > TimeUtilities.SecondsToMilliseconds(1) ? 0 : flightTime;
+										var contactTime = previousEvent.Timestamp - twoPreviousEvent.Timestamp;
+										contactTime = contactTime > TimeUtilities.SecondsToMilliseconds(1) ? 0 : contactTime;
 
 										// Rebound Jump can only have 2 jumps - an initial one (no height) AND a completed jump
 										if (m_reboundInitialJump == null)
 										{
-											m_reboundInitialJump = new JumpData(SignedInUserWeight, 0, (int)flightTime);
+											m_reboundInitialJump = new JumpData(SignedInUserWeight, 0, (int)contactTime);
 										}
 										else
 										{
-											m_jumps.Add(new JumpData(SignedInUserWeight, 0, (int)flightTime));
+											m_jumps.Add(new JumpData(SignedInUserWeight, 0, (int)contactTime));
 
 											RaisePropertyChanged(nameof(CompletedJumps));
 										}
