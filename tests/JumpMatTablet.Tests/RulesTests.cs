@@ -10,7 +10,7 @@ using Xunit;
 namespace JumpMatTablet.Tests
 {
     /// <summary>
-    /// The rules the jobs rest on that need no screen.
+    /// The rules the pages rest on that need no screen.
     /// </summary>
     public class RulesTests
     {

@@ -8,10 +8,10 @@ using Xunit;
 namespace JumpMatTablet.Tests
 {
     /// <summary>
-    /// The jobs that look after stored tests and the tablet (data, export, admin, settings, hardware)
+    /// The pages that look after stored tests and the tablet (data, export, admin, settings, hardware)
     /// through the head as a user starts it, then the filters and deletes they rest on.
     /// </summary>
-    public class ManageJobsTests
+    public class ManageTests
     {
         static readonly string[] AnnWithOneTest = Tablet.Script(Tablet.AdminSignedUpAndPaired, Tablet.LogInAnn, Tablet.OneJumpOnlyTest);
 

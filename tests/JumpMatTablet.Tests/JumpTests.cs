@@ -12,7 +12,7 @@ namespace JumpMatTablet.Tests
     /// branches they rest on: each jump type's stop and figures, the pickers, Restart, the leg filter,
     /// and the test page without the mat.
     /// </summary>
-    public class JumpTestJobsTests
+    public class JumpTests
     {
         /// <summary>Standing on the mat from mat time t, then one take-off and landing per contact/flight pair (ms).</summary>
         static IEnumerable<string> Jumps(int t, params int[] contactThenFlight)

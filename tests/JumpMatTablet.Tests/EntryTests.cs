@@ -13,11 +13,11 @@ using Xunit;
 namespace JumpMatTablet.Tests
 {
     /// <summary>
-    /// The entry jobs (start, admin sign-up, pairing, user type, sign-up, log in, jump mode, sign out)
+    /// The entry pages (start, admin sign-up, pairing, user type, sign-up, log in, jump mode, sign out)
     /// through the head as a user starts it, then the database rules they rest on. The idle carousel
     /// has no test: nothing in the app navigates to it.
     /// </summary>
-    public class EntryJobsTests
+    public class EntryTests
     {
         static string[] Titles(string output)
         {
