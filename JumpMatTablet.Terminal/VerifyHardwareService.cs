@@ -17,7 +17,9 @@ namespace JumpMatTablet.Terminal
         {
             try
             {
+                // The text screen waits for the download before it takes the next command.
                 using (var client = new HttpClient { Timeout = DOWNLOAD_TIMEOUT })
+                using (TextScreen.Platform.Loop.Busy())
                 {
                     return LookUp(await client.GetStringAsync(url), deviceName);
                 }

@@ -29,6 +29,7 @@ namespace TextScreen
         private readonly Stopwatch m_realClock = Stopwatch.StartNew();
         private readonly Action<Exception> m_report;
         private TimeSpan m_lastActivity;
+        private int m_busy;
         private TimeSpan m_now = TimeSpan.Zero;
         private long m_timerSequence;
 
@@ -74,6 +75,19 @@ namespace TextScreen
             }
         }
 
+        /// <summary>
+        /// Counts the loop as busy until the returned object is disposed, for work off the loop
+        /// (a download) that can outlast the grace period.
+        /// </summary>
+        public IDisposable Busy()
+        {
+            lock (m_lock)
+            {
+                m_busy++;
+            }
+            return new BusyWork(this);
+        }
+
         public void StartTimer(TimeSpan interval, Func<bool> callback)
         {
             if (interval < MinimumInterval)
@@ -101,6 +115,11 @@ namespace TextScreen
                     while (m_queue.Count == 0)
                     {
                         TimeSpan quiet = m_realClock.Elapsed - m_lastActivity;
+                        if (m_busy > 0)
+                        {
+                            Monitor.Wait(m_lock, IdleGrace);
+                            continue;
+                        }
                         if (quiet >= IdleGrace)
                         {
                             return;
@@ -180,6 +199,26 @@ namespace TextScreen
             catch (Exception exception)
             {
                 m_report(exception);
+            }
+        }
+
+        private sealed class BusyWork : IDisposable
+        {
+            private readonly MainLoop m_loop;
+
+            public BusyWork(MainLoop loop)
+            {
+                m_loop = loop;
+            }
+
+            public void Dispose()
+            {
+                lock (m_loop.m_lock)
+                {
+                    m_loop.m_busy--;
+                    m_loop.m_lastActivity = m_loop.m_realClock.Elapsed;
+                    Monitor.PulseAll(m_loop.m_lock);
+                }
             }
         }
 
